@@ -1,0 +1,39 @@
+using GalveTro.Core.ViewModels;
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace GalveTro.UI.Views
+{
+    public partial class MainPage : TabbedPage
+    {
+        public MainPage()
+        {
+            InitializeComponent();
+        }
+
+        public MainPage(int defaultTab = 0)
+        {
+            InitializeComponent();
+
+            // Children follow the XAML order: 0 Home, 1 Fulfilment, 2 About.
+            CurrentPage = Children[defaultTab];
+
+            MessagingCenter.Subscribe<App, string>(this, "ScanBarcode", (sender, message) =>
+            {
+                var tabbed = (((Application.Current.MainPage as NavigationPage).RootPage) as TabbedPage).CurrentPage;
+                var tab = tabbed.ToString().Replace("GalveTro.UI.Views.", "");
+
+                var cp = (Application.Current.MainPage as NavigationPage).CurrentPage;
+                var page = cp.ToString().Replace("GalveTro.UI.Views.", "");
+
+                // While MainPage is on top, the selected tab's view model gets the scan. Otherwise
+                // the pushed page's view model gets it. Each is passed its own type name.
+                if (page.Equals("MainPage", StringComparison.InvariantCultureIgnoreCase))
+                    ((ViewModelBase)tabbed.BindingContext).AutoScanCommand(tab, message);
+                else
+                    ((ViewModelBase)cp.BindingContext).AutoScanCommand(page, message);
+            });
+        }
+    }
+}
