@@ -6,7 +6,7 @@ namespace GalveTro.Core
     public static class Constants
     {
         public static readonly string jsonMediaType = "application/json";
-        public static readonly string APIAuthUrl = "https://prod.example/api/auth";
+        public static readonly string APIAuthUrl = System.Environment.GetEnvironmentVariable("GALVETRO_AUTH_URL") ?? "https://prod.example/api/auth";
         /// <summary>
         /// Value includes the "Bearer " scheme, so it goes into the header as is.
         /// </summary>

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using Prism.Commands;
 using Prism.Navigation;
-using Prism.Services;
 using GalveTro.Core.Data;
 using GalveTro.Core.DataModels;
 using GalveTro.Core.Models;
@@ -148,7 +147,7 @@ namespace GalveTro.Core.ViewModels
             get
             {
                 return new Command(async () => {
-                    await NavigationService.NavigateAsync($"/NavigationPage/{nameof(Views.RegisterPage)}");
+                    await NavigationService.NavigateAsync("/NavigationPage/RegisterPage");
                 });
             }
         }
@@ -266,7 +265,7 @@ namespace GalveTro.Core.ViewModels
 
                             if (Registrations.Count.Equals(0))
                             {
-                                await NavigationService.NavigateAsync($"/NavigationPage/{nameof(Views.RegisterPage)}");
+                                await NavigationService.NavigateAsync("/NavigationPage/RegisterPage");
                             }
                             else
                             {
@@ -374,7 +373,7 @@ namespace GalveTro.Core.ViewModels
                                 }
                                 
                                 IsBusy = false;
-                                await NavigationService.NavigateAsync($"/NavigationPage/{nameof(Views.MainPage)}");
+                                await NavigationService.NavigateAsync("/NavigationPage/MainPage");
                             }
                             else
                             {

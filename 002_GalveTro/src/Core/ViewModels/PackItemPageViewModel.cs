@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using GalveTro.Core.Data;
 using GalveTro.Core.DataModels;
 using GalveTro.Core.Models;

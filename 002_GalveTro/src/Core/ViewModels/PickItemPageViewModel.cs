@@ -3,13 +3,13 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using Prism.Navigation;
-using Prism.Services;
 using GalveTro.Core.Data;
 using GalveTro.Core.Models;
 using GalveTro.Core.Services;
 using GalveTro.Core.Services.Contracts;
 using GalveTro.UI.Models;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace GalveTro.Core.ViewModels
 {

@@ -1,12 +1,10 @@
 using Acr.UserDialogs;
-using Prism.Common;
 using Prism.Navigation;
 using GalveTro.Core.Data;
 using GalveTro.Core.DataModels;
 using GalveTro.Core.Models;
 using GalveTro.Core.Services;
 using GalveTro.Core.Services.Contracts;
-using GalveTro.Core.Views;
 using GalveTro.UI.Models;
 using System;
 using System.Collections.Generic;
@@ -16,6 +14,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace GalveTro.Core.ViewModels
 {
@@ -31,6 +30,7 @@ namespace GalveTro.Core.ViewModels
         private string _quoteCode;
         private bool _canProcess;
         private bool _isReceiving, _isBalancing;
+        private Color _varianceColor;
 
         public ReceiveItemPageViewModel(
             INavigationService navigationService, ICacheService cacheService)

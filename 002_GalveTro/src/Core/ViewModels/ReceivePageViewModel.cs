@@ -12,6 +12,7 @@ using GalveTro.Core.Services;
 using GalveTro.Core.Services.Contracts;
 using GalveTro.UI.Models;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace GalveTro.Core.ViewModels
 {

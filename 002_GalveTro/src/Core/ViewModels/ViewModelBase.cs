@@ -20,6 +20,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using ZXing;
 using ZXing.Mobile;
+using Result = GalveTro.Core.Models.Result;
 
 namespace GalveTro.Core.ViewModels
 {

@@ -1,0 +1,7 @@
+namespace GalveTro.Core.Models
+{
+    public class ToteScan
+    {
+        public string tote { get; set; }
+    }
+}
