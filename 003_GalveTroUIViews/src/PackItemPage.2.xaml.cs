@@ -2,20 +2,13 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Prism.Navigation;
 using GalveTro.Core.ViewModels;
-using Prism;
 using GalveTro.UI.Renderers;
 using GalveTro.UI.Extensions;
 
 namespace GalveTro.UI.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PackItemPage : ContentPage
 	{
-		public PackItemPage ()
-		{
-			InitializeComponent ();
-		}
-
 		/// <summary>
 		/// Builds one card for an item; every label binds to the item's own properties, so the card
 		/// is reused as a template and gets its data from BindingContext.

@@ -1,3 +1,4 @@
+using GalveTro.Core.ViewModels;
 using Prism.Navigation;
 using GalveTro.UI.Extensions;
 using GalveTro.UI.Renderers;
@@ -11,9 +12,23 @@ namespace GalveTro.UI.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PackItemPage : ContentPage
     {
+        Button Process, Apply, Close;
+        StackLayout invoiceitems;
+        ContentView bgLayer;
+
         public PackItemPage()
         {
             InitializeComponent();
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+
+            if (BindingContext != null)
+            {
+                ((ViewModelBase)BindingContext).OnScanComplete += (s, p) => ((PackItemPageViewModel)s).ScanComplete(s, p);
+            }
         }
 
         /// <summary>
@@ -120,7 +135,7 @@ namespace GalveTro.UI.Views
 
             invoiceitems = new StackLayout { Spacing = 0 };
             invoiceitems.SetBinding(BindableLayout.ItemsSourceProperty, "InvoiceItems");
-            BindableLayout.SetItemTemplate(invoiceitems, new DataTemplate(new InvoiceItemTemplate { root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(invoiceitems, new DataTemplate(CreateInvoiceItemView));
 
             var itemsScroll = new ScrollView
             {

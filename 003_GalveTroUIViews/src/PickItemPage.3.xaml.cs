@@ -3,16 +3,17 @@ using GalveTro.UI.Extensions;
 using GalveTro.UI.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using VisualElement = Xamarin.Forms.VisualElement;
 using Xamarin.Forms.Xaml;
 
 namespace GalveTro.UI.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PickItemPage : ContentPage
     {
         public PickItemPage()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(pickingslipitems, new DataTemplate(LoadItemTemplate));
 
             // Keeps content out of the iOS notch and home-indicator areas; has no effect on other
             // platforms.

@@ -1,3 +1,4 @@
+using GalveTro.Core.ViewModels;
 using Xamarin.Forms;
 
 using Xamarin.Forms.Xaml;
@@ -12,17 +13,15 @@ namespace GalveTro.UI.Views
 
     {
 
-        /// <summary>
-        /// Code-behind holds no logic; bindings in the XAML drive the page.
-        /// </summary>
-        public PickItemPage ()
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
 
-		{
-
-			// Builds the XAML tree; compiled at build time via XamlCompilation.
-			InitializeComponent ();
-
-		}
+            if (BindingContext != null)
+            {
+                ((ViewModelBase)BindingContext).OnScanComplete += (s, p) => ((PickItemPageViewModel)s).ScanComplete(s, p);
+            }
+        }
 
     }
 

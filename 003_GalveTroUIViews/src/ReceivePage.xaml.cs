@@ -1,4 +1,3 @@
-using GalveTro.Core.BindableModels;
 using GalveTro.Core.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

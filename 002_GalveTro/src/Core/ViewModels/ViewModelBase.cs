@@ -394,9 +394,10 @@ namespace GalveTro.Core.ViewModels
             }
             else
             {
-                // Plain barcodes are published as-is through ScanResult and raise the event as
-                // General.
+                // Plain barcodes are published as-is through ScanResult. On FulfilmentPage they are
+                // staff badges and raise the event as StaffMember; elsewhere as General.
                 ScanResult = text;
+                if (page.Equals("FulfilmentPage")) data.Type = ScanType.StaffMember;
                 OnScanComplete.Invoke(this, data);
             }
         }
