@@ -1,11 +1,12 @@
 using GalveTro.Core.ViewModels;
+using Prism.Navigation;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace GalveTro.UI.Views
 {
-    public partial class MainPage : TabbedPage
+    public partial class MainPage : TabbedPage, IDestructible
     {
         public MainPage()
         {
@@ -34,6 +35,14 @@ namespace GalveTro.UI.Views
                 else
                     ((ViewModelBase)cp.BindingContext).AutoScanCommand(page, message);
             });
+        }
+
+        /// <summary>
+        /// Once the tabs are left for good, their scan handler goes with them.
+        /// </summary>
+        public void Destroy()
+        {
+            MessagingCenter.Unsubscribe<App, string>(this, "ScanBarcode");
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using GalveTro.Platform;
 using GalveTro.UI;
@@ -19,9 +20,6 @@ namespace GalveTro.Tests
 
         protected AppTest()
         {
-            // Pages of earlier tests' apps still subscribe to "ScanBarcode" until collected.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             Console.SetOut(TextWriter.Synchronized(_output));
         }
 
@@ -44,6 +42,11 @@ namespace GalveTro.Tests
 
         public override void Dispose()
         {
+            // The app goes away with the test: its tabs stop taking the scanner's barcodes.
+            if (App?.MainPage is NavigationPage navigation)
+            {
+                foreach (var page in navigation.Navigation.NavigationStack.OfType<IDestructible>()) page.Destroy();
+            }
             Console.SetOut(_console);
             base.Dispose();
         }

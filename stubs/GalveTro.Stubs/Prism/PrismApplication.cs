@@ -84,7 +84,7 @@ namespace Prism.Navigation
     /// <summary>
     /// "/NavigationPage/X" makes a NavigationPage rooted at X the application's MainPage; a plain
     /// name pushes that page. View models get Initialize and OnNavigatedTo, pages left get
-    /// OnNavigatedFrom, and popped pages get Destroy.
+    /// OnNavigatedFrom, and pages popped or replaced get Destroy, on the page and its view model.
     /// </summary>
     public class PageNavigationService : INavigationService
     {
@@ -181,7 +181,10 @@ namespace Prism.Navigation
         {
             var pages = page is TabbedPage tabbed ? new[] { page }.Concat(tabbed.Children) : new[] { page };
             foreach (var each in pages)
+            {
+                (each as IDestructible)?.Destroy();
                 (each.BindingContext as IDestructible)?.Destroy();
+            }
         }
     }
 }
