@@ -2,10 +2,8 @@
 // head play on a device: Device.PlatformServices with no renderer, the system resources, and the
 // identity of this install. Start then makes a new App the current application and starts it.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
-using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -57,7 +55,7 @@ namespace GalveTro.Platform
 
         public string GetHash(string input) => GetMD5Hash(input);
 
-        public string GetMD5Hash(string input) => string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+        public string GetMD5Hash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input))).ToLowerInvariant();
 
         public Color GetNamedColor(string name) => Color.Default;
 

@@ -46,7 +46,11 @@ namespace GalveTro.Tests
             raised.Clear();
             viewModel.AutoScanCommand("FulfilmentPage", "BADGE-7");
             Assert.Equal("BADGE-7", viewModel.ScanResult);
-            Assert.Equal("BADGE-7", Assert.Single(raised).Text);
+            Assert.Equal(ScanType.StaffMember, Assert.Single(raised).Type);
+
+            raised.Clear();
+            viewModel.AutoScanCommand("PickPage", "BADGE-7");
+            Assert.Equal(ScanType.General, Assert.Single(raised).Type);
         }
 
         [Fact]

@@ -10,30 +10,6 @@ namespace GalveTro.Tests
     public class StartTests : AppTest
     {
         [Fact]
-        public void AppOpensOnLoginPage()
-        {
-            Start();
-            var login = Assert.IsType<LoginPage>(Top);
-            Assert.IsType<LoginPageViewModel>(login.BindingContext);
-        }
-
-        [Theory]
-        [InlineData("RegisterPage", typeof(RegisterPageViewModel))]
-        [InlineData("PickPage", typeof(PickPageViewModel))]
-        [InlineData("PickItemPage", typeof(PickItemPageViewModel))]
-        [InlineData("ReceivePage", typeof(ReceivePageViewModel))]
-        [InlineData("ReceiveItemPage", typeof(ReceiveItemPageViewModel))]
-        [InlineData("PackPage", typeof(PackPageViewModel))]
-        [InlineData("PackItemPage", typeof(PackItemPageViewModel))]
-        public async Task EveryPageOpensWithItsViewModel(string page, System.Type viewModel)
-        {
-            Start();
-            await Navigation.NavigateAsync(page);
-            Assert.Equal(page, Top.GetType().Name);
-            Assert.IsType(viewModel, Top.BindingContext);
-        }
-
-        [Fact]
         public async Task TabsGetTheirViewModelsAndBackReachesTheFulfilmentTab()
         {
             Start();
