@@ -62,8 +62,8 @@ namespace GalveTro.Tests
         [Fact]
         public async Task BackToFulfilmentReloadsTheOrder()
         {
-            await OrderWithStaff();
-            Press(Named<Button>(Top is MainPage tabs ? tabs.CurrentPage : Top, "PickButton"));
+            var page = await OrderWithStaff();
+            Press(Named<Button>(page, "PickButton"));
             var pick = await OnTop<PickPage>();
             Server.Seed.Customers[0].Fulfilments[0].Status = "Picking";
 
