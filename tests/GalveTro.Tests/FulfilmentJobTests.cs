@@ -22,7 +22,7 @@ namespace GalveTro.Tests
             var page = (FulfilmentPage)tabs.Children[1];
             var viewModel = (FulfilmentPageViewModel)page.BindingContext;
             tabs.CurrentPage = page;
-            await WaitIdle(page);
+            await Loaded(page);
 
             Press(Named<Button>(page, "FindButton"));
             Assert.Contains("Toast: Please enter an Order Number", Output);
@@ -51,7 +51,7 @@ namespace GalveTro.Tests
 
             Server.Seed.Customers[0].Staff.Add(new StaffData { Id = 3, Code = "BADGE-3", Name = "Robin New" });
             Press(Named<ImageButton>(page, "RefreshStaffButton"));
-            await Until(() => viewModel.Staff.Any(s => s.Name == "Robin New"), "the refreshed staff");
+            await Until(() => viewModel.Staff?.Any(s => s.Name == "Robin New") == true, "the refreshed staff");
 
             Press(Named<Button>(page, "CloseButton"));
             await WaitIdle(page);

@@ -36,6 +36,15 @@ namespace GalveTro.Tests
             return (T)Top;
         }
 
+        /// <summary>
+        /// Waits as a person would for the Fulfilment tab's staff and totes to load.
+        /// </summary>
+        protected async Task Loaded(FulfilmentPage page)
+        {
+            var viewModel = (Core.ViewModels.ViewModelBase)page.BindingContext;
+            await Until(() => viewModel.Staff?.Count > 0 && viewModel.TotePallets?.Count > 0 && !viewModel.IsBusy, "the staff and totes");
+        }
+
         protected async Task WaitIdle(Page page) => await Until(() => !((Core.ViewModels.ViewModelBase)page.BindingContext).IsBusy, $"{page.GetType().Name} to finish");
 
         /// <summary>
@@ -78,7 +87,7 @@ namespace GalveTro.Tests
             var tabs = await StartLoggedIn();
             var page = (FulfilmentPage)tabs.Children[1];
             tabs.CurrentPage = page;
-            await WaitIdle(page);
+            await Loaded(page);
             Named<Entry>(page, "FulfilmentCodeEntry").Text = code;
             Press(Named<Button>(page, "FindButton"));
             await Until(() => Named<Label>(page, "OrderCode").Text == code, "the order to show");

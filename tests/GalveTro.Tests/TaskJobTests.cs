@@ -209,6 +209,7 @@ namespace GalveTro.Tests
             Scan("{\"Token\":\"web-9\"}");
             var page = (FulfilmentPage)tabs.Children[1];
             tabs.CurrentPage = page;
+            await Loaded(page);
             Named<Entry>(page, "FulfilmentCodeEntry").Text = "FF1001";
             Press(Named<Button>(page, "FindButton"));
             await Until(() => Named<Label>(page, "OrderCode").Text == "FF1001", "the order");
