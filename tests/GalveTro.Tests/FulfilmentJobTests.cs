@@ -33,16 +33,16 @@ namespace GalveTro.Tests
 
             Named<Entry>(page, "FulfilmentCodeEntry").Text = "FF1001";
             Press(Named<Button>(page, "FindButton"));
-            await Until(() => Named<Label>(page, "OrderCode").Text == "FF1001", "the typed order");
+            await Until(() => Named<Label>(page, "OrderCode").Text == "FF1001" && !viewModel.IsBusy, "the typed order");
             Assert.Equal("Northwind Traders", Named<Label>(page, "CustomerName").Text);
             Assert.Equal(500, new FulfilmentRepository().Get("FF1001").QuoteId);
-            await Until(() => viewModel.TotePallets.Select(t => t.Name).SequenceEqual(new[] { "", "T-01", "T-02" }), "the order's totes");
+            Assert.Equal(new[] { "", "T-01", "T-02" }, viewModel.TotePallets.Select(t => t.Name));
 
             Press(Named<Button>(page, "PickButton"));
             Assert.Contains("Toast: Please select / scan badge of Staff Member", Output);
 
             Scan("{\"FulfilmentId\":101,\"Code\":\"FF1002\"}");
-            await Until(() => Named<Label>(page, "OrderStatus").Text == "New", "the scanned order");
+            await Until(() => Named<Label>(page, "OrderStatus").Text == "New" && !viewModel.IsBusy, "the scanned order");
             Assert.Equal(StackOrientation.Vertical, viewModel.CustomerOrientation);
             Assert.NotNull(new FulfilmentRepository().Get("FF1002"));
 
