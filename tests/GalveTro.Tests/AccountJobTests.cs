@@ -73,7 +73,8 @@ namespace GalveTro.Tests
             await Register("ACME");
             Server.Seed.Customers[0].Name = "Acme Renamed";
             Press(Named<Button>(Top, "RefreshButton"));
-            await Until(() => new RegistrationStore().GetRegistration("ACME").Name == "Acme Renamed", "the stored registration to take the server's answer");
+            await Until(() => Named<Label>(Top, "RegistrationName").Text == "Acme Renamed", "the page to show the server's answer");
+            Assert.Equal("Acme Renamed", new RegistrationStore().GetRegistration("ACME").Name);
         }
 
         [Fact]

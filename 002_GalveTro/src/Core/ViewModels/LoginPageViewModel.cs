@@ -191,6 +191,7 @@ namespace GalveTro.Core.ViewModels
                                 var store = new RegistrationStore();
                                 await store.Update(response.Data);
                                 Registrations = store.GetRegistrations();
+                                SelectedRegistration = response.Data;
                                 SelectedRegistrationIndex = Registrations.IndexOf(SelectedRegistration);
                             }
                             else
