@@ -24,8 +24,6 @@ namespace GalveTro.Tests
 
         protected static void Toolbar(Page page, string text) => ((IMenuItemController)page.ToolbarItems.First(t => t.Text == text)).Activate();
 
-        protected static ImageButton ScanButton(Page page) => Descendants(page).OfType<ImageButton>().First(b => b.CommandParameter is string);
-
         protected static void Answer(string answer) => DeviceInput.Enqueue(answer);
 
         protected void Scan(string barcode) => MessagingCenter.Send(App, "ScanBarcode", barcode);
