@@ -28,7 +28,7 @@ namespace MonkeyCache.FileStore
             {
                 if (string.IsNullOrWhiteSpace(ApplicationId))
                     throw new InvalidOperationException("Barrel.ApplicationId is not set.");
-                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ApplicationId, "MonkeyCache");
+                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), ApplicationId, "MonkeyCache");
                 Directory.CreateDirectory(folder);
                 return folder;
             }

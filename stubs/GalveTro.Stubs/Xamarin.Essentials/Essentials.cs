@@ -21,7 +21,7 @@ namespace Xamarin.Essentials
         {
             get
             {
-                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GalveTro");
+                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "GalveTro");
                 Directory.CreateDirectory(folder);
                 return folder;
             }
