@@ -49,13 +49,7 @@ namespace GalveTro.Server
 
                 case "TransactionStockPickItem":
                     var pickLines = customer.Fulfilments.SelectMany(f => f.PickingSlipItems).ToList();
-                    if (field == "ToteAll")
-                    {
-                        var slipLines = pickLines.Where(l => l.TransactionId == id).ToList();
-                        if (slipLines.Count == 0) return Error($"Unknown id {id} in {table}");
-                        slipLines.ForEach(l => l.Tote = value);
-                        return Success();
-                    }
+                    if (field == "ToteAll") return ToteAll(pickLines, id, table, l => l.Tote = value);
                     var pick = pickLines.FirstOrDefault(l => l.Id == id);
                     if (pick == null) return Error($"Unknown id {id} in {table}");
                     switch (field)
@@ -71,13 +65,7 @@ namespace GalveTro.Server
 
                 case "TransactionGoodsReceivingItem":
                     var receiveLines = customer.Fulfilments.SelectMany(f => f.GoodsReceivingItems).ToList();
-                    if (field == "ToteAll")
-                    {
-                        var voucherLines = receiveLines.Where(l => l.TransactionId == id).ToList();
-                        if (voucherLines.Count == 0) return Error($"Unknown id {id} in {table}");
-                        voucherLines.ForEach(l => l.Tote = value);
-                        return Success();
-                    }
+                    if (field == "ToteAll") return ToteAll(receiveLines, id, table, l => l.Tote = value);
                     var receive = receiveLines.FirstOrDefault(l => l.Id == id);
                     if (receive == null) return Error($"Unknown id {id} in {table}");
                     switch (field)
@@ -103,6 +91,17 @@ namespace GalveTro.Server
                 default:
                     return Error($"Unknown table {table}");
             }
+        }
+
+        /// <summary>
+        /// Sets the tote on every line of the document with this id.
+        /// </summary>
+        static ResultData ToteAll<T>(IEnumerable<T> lines, int id, string table, Action<T> setTote) where T : Line
+        {
+            var documentLines = lines.Where(l => l.TransactionId == id).ToList();
+            if (documentLines.Count == 0) return Error($"Unknown id {id} in {table}");
+            documentLines.ForEach(setTote);
+            return Success();
         }
 
         static (FulfilmentData, Transaction) Find(CustomerData customer, int id, Func<FulfilmentData, List<Transaction>> documents)
