@@ -77,7 +77,7 @@ namespace GalveTro.Platform
 
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on this host.");
 
-        public void OpenUriAction(Uri uri) => Console.WriteLine($"Launcher: {uri}");
+        public void OpenUriAction(Uri uri) => Launcher.OpenAsync(uri);
 
         public void QuitApplication() { }
 
