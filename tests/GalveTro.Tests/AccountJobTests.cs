@@ -18,9 +18,7 @@ namespace GalveTro.Tests
         public async Task RegisterThisDevice()
         {
             Start();
-            await OnTop<LoginPage>();
-            Press(Descendants(Top).OfType<Button>().First(b => b.Text == "Register" && ((VisualElement)b.Parent).IsVisible));
-            var register = await OnTop<RegisterPage>();
+            var register = await OpenRegisterPage();
 
             Press(Named<Button>(register, "RegisterButton"));
             Assert.Contains("Toast: Please enter a Customer Registration Code", Output);

@@ -46,13 +46,21 @@ namespace GalveTro.Tests
         protected async Task WaitIdle(Page page) => await Until(() => !((Core.ViewModels.ViewModelBase)page.BindingContext).IsBusy, $"{page.GetType().Name} to finish");
 
         /// <summary>
+        /// Presses the login page's visible Register button.
+        /// </summary>
+        protected async Task<RegisterPage> OpenRegisterPage()
+        {
+            var login = await OnTop<LoginPage>();
+            Press(Descendants(login).OfType<Button>().First(b => b.Text == "Register" && ((VisualElement)b.Parent).IsVisible));
+            return await OnTop<RegisterPage>();
+        }
+
+        /// <summary>
         /// Registers this device with the customer code from the register page.
         /// </summary>
         protected async Task Register(string code)
         {
-            var login = await OnTop<LoginPage>();
-            Press(Descendants(login).OfType<Button>().First(b => b.Text == "Register" && ((VisualElement)b.Parent).IsVisible));
-            var register = await OnTop<RegisterPage>();
+            var register = await OpenRegisterPage();
             Named<Entry>(register, "CustomerCodeEntry").Text = code;
             Press(Named<Button>(register, "RegisterButton"));
             await OnTop<LoginPage>();
@@ -78,17 +86,19 @@ namespace GalveTro.Tests
         }
 
         /// <summary>
-        /// The Fulfilment tab with an order found and a staff member chosen by badge.
+        /// From the app's start: the Fulfilment tab with an order found and a staff member chosen
+        /// by badge.
         /// </summary>
-        protected async Task<FulfilmentPage> OrderWithStaff(string code = "FF1001")
+        protected async Task<FulfilmentPage> OrderWithStaff() => await OrderWithStaff(await StartLoggedIn());
+
+        protected async Task<FulfilmentPage> OrderWithStaff(MainPage tabs)
         {
-            var tabs = await StartLoggedIn();
             var page = (FulfilmentPage)tabs.Children[1];
             tabs.CurrentPage = page;
             await Loaded(page);
-            Named<Entry>(page, "FulfilmentCodeEntry").Text = code;
+            Named<Entry>(page, "FulfilmentCodeEntry").Text = "FF1001";
             Press(Named<Button>(page, "FindButton"));
-            await Until(() => Named<Label>(page, "OrderCode").Text == code, "the order to show");
+            await Until(() => Named<Label>(page, "OrderCode").Text == "FF1001", "the order to show");
             await WaitIdle(page);
             Scan("BADGE-1");
             return page;

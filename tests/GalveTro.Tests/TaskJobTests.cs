@@ -15,9 +15,8 @@ namespace GalveTro.Tests
     {
         Server.FulfilmentData Order => Server.Seed.Customers[0].Fulfilments[0];
 
-        async Task<PickItemPage> OpenPickingSlip()
+        async Task<PickItemPage> OpenPickingSlip(FulfilmentPage page)
         {
-            var page = await OrderWithStaff();
             Press(Named<Button>(page, "PickButton"));
             var pick = await OnTop<PickPage>();
             await Until(() => Rows(pick, "pickingslips").Count == 2, "the picking slips");
@@ -30,7 +29,7 @@ namespace GalveTro.Tests
         [Fact]
         public async Task PickAPickingSlip()
         {
-            var page = await OpenPickingSlip();
+            var page = await OpenPickingSlip(await OrderWithStaff());
             var viewModel = (PickItemPageViewModel)page.BindingContext;
             var slip = Order.PickingSlips[0];
             Assert.Equal("Sam Picker", slip.ActionedBy);
@@ -207,19 +206,7 @@ namespace GalveTro.Tests
         {
             var tabs = await StartLoggedIn();
             Scan("{\"Token\":\"web-9\"}");
-            var page = (FulfilmentPage)tabs.Children[1];
-            tabs.CurrentPage = page;
-            await Loaded(page);
-            Named<Entry>(page, "FulfilmentCodeEntry").Text = "FF1001";
-            Press(Named<Button>(page, "FindButton"));
-            await Until(() => Named<Label>(page, "OrderCode").Text == "FF1001", "the order");
-            await WaitIdle(page);
-            Scan("BADGE-1");
-            Press(Named<Button>(page, "PickButton"));
-            var pick = await OnTop<PickPage>();
-            await Until(() => Rows(pick, "pickingslips").Count == 2, "the picking slips");
-            Tap(Rows(pick, "pickingslips")[0]);
-            await OnTop<PickItemPage>();
+            await OpenPickingSlip(await OrderWithStaff(tabs));
 
             await Until(() => Server.HubCalls.TryGetValue("web-9", out var calls) && calls.Contains("EditGridItem(#picking-slips-grid, 1)"), "the grid row to be edited");
             Assert.Equal(new[] { "Navigate(fulfilment, 100)", "SelectTab(.tabstrip, 1)", "RefreshGrid(#picking-slips-grid)", "EditGridItem(#picking-slips-grid, 1)" }, Server.HubCalls["web-9"]);
