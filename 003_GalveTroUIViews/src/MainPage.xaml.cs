@@ -20,7 +20,8 @@ namespace GalveTro.UI.Views
             // Children follow the XAML order: 0 Home, 1 Fulfilment, 2 About.
             CurrentPage = Children[defaultTab];
 
-            MessagingCenter.Subscribe<App, string>(this, "ScanBarcode", (sender, message) =>
+            // The scanner may send from another thread; the scan is handled on the main thread.
+            MessagingCenter.Subscribe<App, string>(this, "ScanBarcode", (sender, message) => Device.BeginInvokeOnMainThread(() =>
             {
                 var tabbed = (((Application.Current.MainPage as NavigationPage).RootPage) as TabbedPage).CurrentPage;
                 var tab = tabbed.ToString().Replace("GalveTro.UI.Views.", "");
@@ -34,7 +35,7 @@ namespace GalveTro.UI.Views
                     ((ViewModelBase)tabbed.BindingContext).AutoScanCommand(tab, message);
                 else
                     ((ViewModelBase)cp.BindingContext).AutoScanCommand(page, message);
-            });
+            }));
         }
 
         /// <summary>

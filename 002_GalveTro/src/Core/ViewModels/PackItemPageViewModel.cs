@@ -34,10 +34,10 @@ namespace GalveTro.Core.ViewModels
                 Invoice = invoice;
             }
 
-            // Loading runs off the calling thread so navigation is not held up; it uses whatever
+            // Loading is queued on the main thread so navigation is not held up; it uses whatever
             // Invoice is set, which is the default empty invoice when no "invoice" parameter was
             // passed.
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 await GetInvoiceItems(Invoice.Id);
             });

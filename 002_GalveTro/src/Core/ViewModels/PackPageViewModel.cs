@@ -39,10 +39,10 @@ namespace GalveTro.Core.ViewModels
                 SelectedStaff = staff;
             }
 
-            // The load runs off the calling thread, so Initialize returns before the invoices
+            // The load is queued on the main thread, so Initialize returns before the invoices
             // arrive. It reads Fulfilment.QuoteId, which is why Fulfilment must be set above
             // first.
-            System.Threading.Tasks.Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 await GetInvoices(Fulfilment.QuoteId);
             });
@@ -68,8 +68,7 @@ namespace GalveTro.Core.ViewModels
                     {
                         invoice = (from i in Invoices orderby i.Revision descending select i).FirstOrDefault();
 
-                        // Scan events may arrive off the UI thread, so the dialog is marshalled
-                        // onto the main thread.
+                        // The dialog is marshalled onto the main thread.
                         Device.BeginInvokeOnMainThread(async () =>
                         {
                             await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Invoice " + item.cde + " could not be found", "Invoicing Error");

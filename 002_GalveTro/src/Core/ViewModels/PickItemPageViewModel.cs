@@ -40,9 +40,9 @@ namespace GalveTro.Core.ViewModels
                 SelectedStaff = staff;
             }
 
-            // Runs in the background like the pack screen, so PickingSlip and SelectedStaff must
-            // be set before this point. The load also sends SelectedStaff.Email.
-            System.Threading.Tasks.Task.Run(async () =>
+            // Queued on the main thread like the pack screen, so PickingSlip and SelectedStaff
+            // must be set before this point. The load also sends SelectedStaff.Email.
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 await GetPickingSlipItems(PickingSlip.Id);
             });

@@ -66,9 +66,9 @@ namespace GalveTro.Core.ViewModels
 
             
 
-            // The first load runs in the background and is not awaited, so Initialize returns
-            // before the slips arrive.
-            Task.Run(async () =>
+            // The first load is queued on the main thread and is not awaited, so Initialize
+            // returns before the slips arrive.
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 await GetPickingSlips(Fulfilment.QuoteId);
             });
@@ -247,8 +247,7 @@ namespace GalveTro.Core.ViewModels
 
                         if (ps == null)
                         {
-                            // Scan events may arrive off the UI thread, so the alert is marshalled
-                            // to the main thread.
+                            // The alert is marshalled to the main thread.
                             Device.BeginInvokeOnMainThread(async () =>
                             {
                                 await UserDialogs.Instance.AlertAsync("Picking Slip " + item.cde + " could not be found", "Picking Error");

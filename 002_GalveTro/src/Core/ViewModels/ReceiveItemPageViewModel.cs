@@ -56,10 +56,10 @@ namespace GalveTro.Core.ViewModels
                 SelectedStaff = staff;
             }
 
-            // Loading runs on a background task and is not awaited, so Initialize returns before
+            // Loading is queued on the main thread and is not awaited, so Initialize returns before
             // the items arrive. This line needs GoodsReceiving to be set. Without the
             // "goodsreceiving" parameter it uses the default instance created in the constructor.
-            Task.Run(async () => await GetGoodsReceivingItems(GoodsReceiving.Id));
+            Device.BeginInvokeOnMainThread(async () => await GetGoodsReceivingItems(GoodsReceiving.Id));
         }
 
         public void ScanComplete(object s, ScanEventArgs p)

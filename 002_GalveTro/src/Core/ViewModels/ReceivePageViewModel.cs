@@ -46,9 +46,9 @@ namespace GalveTro.Core.ViewModels
                 this.SelectedStaff = staffMember;
             }
 
-            // The load runs off the calling thread so Initialize returns at once; GoodsReceivings
-            // and IsBusy are set from that background task.
-            Task.Run(async () =>
+            // The load is queued on the main thread so Initialize returns at once; GoodsReceivings
+            // and IsBusy are set from there.
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 // Get the Goods Receiving list
                 await GetGoodsReceivings(this.Fulfilment.QuoteId);
@@ -71,8 +71,7 @@ namespace GalveTro.Core.ViewModels
                         receiving = GoodsReceivings.OrderByDescending(i => i.Revision).FirstOrDefault(i => i.Code.Equals(scannedItem.cde));
                         if(receiving == null)
                         {
-                            // The alert is marshalled to the UI thread because scan events may
-                            // arrive on another thread.
+                            // The alert is marshalled to the UI thread.
                             Device.BeginInvokeOnMainThread(async () =>
                             {
                                 await UserDialogs.Instance.AlertAsync($"Goods Receiving Voucher {scannedItem.cde} could not be found", "Goods Receiving Error");

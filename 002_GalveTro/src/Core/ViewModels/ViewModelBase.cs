@@ -18,6 +18,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Device = Xamarin.Forms.Device;
 using ZXing;
 using ZXing.Mobile;
 using Result = GalveTro.Core.Models.Result;
@@ -59,14 +60,14 @@ namespace GalveTro.Core.ViewModels
 
             if (Registration != null)
             {
-                // Staff and totes load in parallel and are not awaited; the lists fill in later
-                // through property change notifications.
-                Task.Run(async () =>
+                // Staff and totes load in parallel on the main thread and are not awaited; the
+                // lists fill in later through property change notifications.
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     await GetStaff();
                 });
 
-                Task.Run(async () =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     await GetTotes();
                 });
