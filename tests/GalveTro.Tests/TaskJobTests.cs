@@ -175,6 +175,10 @@ namespace GalveTro.Tests
             Press(Descendants(page).OfType<Button>().First(b => b.Text == "Process"));
             await Until(() => Output.Contains("Invoicing Error: There are no items available to invoice."), "the empty invoice's alert");
 
+            Scan("{\"cde\":\"INV3001\",\"pmn\":\"PM-200\",\"b\":\"SKF\",\"c\":\"New\",\"lt\":2,\"qty\":4}");
+            Assert.Contains("Toast: Please enter a valid quantity", Output);
+            Assert.Equal(0, viewModel.InvoiceItems[1].QuantityThisInvoice);
+
             Scan("{\"cde\":\"INV3001\",\"pmn\":\"PM-100\",\"b\":\"Bosch\",\"c\":\"New\",\"lt\":1,\"qty\":5}");
             await Until(() => Order.InvoiceItems[0].QuantityThisInvoice == 5 && viewModel.InvoiceItems.Count == 2 && !viewModel.IsBusy, "the scanned line");
 
@@ -184,7 +188,7 @@ namespace GalveTro.Tests
             var quantity = Descendants(page).OfType<DecimalEntry>().Single();
             quantity.Text = "4";
             Press(Descendants(page).OfType<Button>().First(b => b.Text == "Apply"));
-            Assert.Contains("Toast: Please enter a valid quantity", Output);
+            Assert.Equal(2, Output.Split("Toast: Please enter a valid quantity").Length - 1);
             quantity.Text = "3";
             Press(Descendants(page).OfType<Button>().First(b => b.Text == "Apply"));
             await Until(() => Order.InvoiceItems[1].QuantityThisInvoice == 3 && !viewModel.IsPacking, "the edited line");

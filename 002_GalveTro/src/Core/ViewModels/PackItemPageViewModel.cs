@@ -78,7 +78,15 @@ namespace GalveTro.Core.ViewModels
 
                         // A "Single" label carries the line's whole packed quantity, so it
                         // replaces the count; any other label type adds its quantity to what is
-                        // already packed.
+                        // already packed. As on the manual path, the count may not exceed what is
+                        // available to invoice.
+                        var packed = SelectedInvoiceItem.LabelType.Equals("Single", StringComparison.InvariantCultureIgnoreCase) ? item.qty : SelectedInvoiceItem.QuantityThisInvoice + item.qty;
+                        if (packed > SelectedInvoiceItem.QuantityAvailableToInvoice)
+                        {
+                            Device.BeginInvokeOnMainThread(() => UserDialogs.Instance.Toast("Please enter a valid quantity"));
+                            return;
+                        }
+
                         if (SelectedInvoiceItem.LabelType.Equals("Single", StringComparison.InvariantCultureIgnoreCase))
                         {
                             SelectedInvoiceItem.QuantityThisInvoice = item.qty;
@@ -92,10 +100,9 @@ namespace GalveTro.Core.ViewModels
                         // invoice 5 gives 1 outstanding.
                         SelectedInvoiceItem.QuantityOutstanding = (SelectedInvoiceItem.QuantitySold - SelectedInvoiceItem.QuantityDelivered) - SelectedInvoiceItem.QuantityThisInvoice;
 
-                        // The remote save and the dashboard refresh run in the background and are
-                        // not awaited, so the reload below can start before the new quantity
-                        // reaches the server.
-                        Task.Run(async () =>
+                        // The remote save and the dashboard refresh run in the background; the
+                        // reload below waits for them to end, so it reads the new quantity back.
+                        var save = Task.Run(async () =>
                         {
                             await Update(SelectedInvoiceItem.Id.ToString(), "TransactionInvoiceItem", "QuantityThisInvoice", SelectedInvoiceItem.QuantityThisInvoice.ToString("0"));
                             await HubRefreshGrid("#invoice-item-grid");
@@ -103,7 +110,7 @@ namespace GalveTro.Core.ViewModels
 
                         // The list is reloaded on the main thread after each accepted scan, which
                         // replaces the collection and closes the packing panel.
-                        Device.BeginInvokeOnMainThread(async () => await GetInvoiceItems(Invoice.Id));
+                        Device.BeginInvokeOnMainThread(async () => { await Task.WhenAny(save); await GetInvoiceItems(Invoice.Id); });
                     }
                     catch
                     {

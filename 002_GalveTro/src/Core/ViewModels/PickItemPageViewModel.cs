@@ -111,9 +111,9 @@ namespace GalveTro.Core.ViewModels
                         // so this value can go negative.
                         SelectedPickingSlipItem.QuantityOutstanding = SelectedPickingSlipItem.QuantityAvailable - SelectedPickingSlipItem.QuantityCancelled - SelectedPickingSlipItem.QuantityTotalPicked - SelectedPickingSlipItem.QuantityPicked;
 
-                        // The save is fired and not awaited, and the reload below can run before
-                        // it. The reload may then briefly show the old quantity from the server.
-                        System.Threading.Tasks.Task.Run(async () =>
+                        // The save runs in the background; the reload below waits for it to end,
+                        // so it reads the new quantity back.
+                        var save = System.Threading.Tasks.Task.Run(async () =>
                         {
                             await Update(SelectedPickingSlipItem.Id.ToString(), "TransactionStockPickItem", "QuantityPicked", SelectedPickingSlipItem.QuantityPicked.ToString("0"));
 
@@ -122,6 +122,7 @@ namespace GalveTro.Core.ViewModels
 
                         Device.BeginInvokeOnMainThread(async () =>
                         {
+                            await System.Threading.Tasks.Task.WhenAny(save);
                             await GetPickingSlipItems(PickingSlip.Id);
                         });
                     }

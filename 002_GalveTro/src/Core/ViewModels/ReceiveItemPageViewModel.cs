@@ -139,9 +139,9 @@ namespace GalveTro.Core.ViewModels
                         // 4.005 becomes 4.01.
                         SelectedGoodsReceivingItem.InvoicePrice = decimal.Round(SelectedGoodsReceivingItem.QuantityThisReceipt * invoicePrice, 2, MidpointRounding.AwayFromZero);
 
-                        // The server write runs on a background task and is not awaited. The list
-                        // reload below can fetch the items before this update lands.
-                        Task.Run(async () =>
+                        // The server write runs on a background task; the list reload below waits
+                        // for it to end, so it fetches the items with this update.
+                        var save = Task.Run(async () =>
                         {
                             await Update(SelectedGoodsReceivingItem.Id.ToString(), "TransactionGoodsReceivingItem", "QuantityThisReceipt", SelectedGoodsReceivingItem.QuantityThisReceipt.ToString("0"));
                             await HubRefreshGrid("#goods-receiving-item-grid");
@@ -150,6 +150,7 @@ namespace GalveTro.Core.ViewModels
                         // Set and Refresh List
                         Device.BeginInvokeOnMainThread(async () =>
                         {
+                            await Task.WhenAny(save);
                             await GetGoodsReceivingItems(GoodsReceiving.Id);
                         });
                     }
