@@ -68,6 +68,13 @@ namespace GalveTro.Tests
             await Until(() => single.QuantityPicked == 5 && single.Tote == "T-02" && !viewModel.IsPicking, "the edited line");
 
             Answer("Yes");
+            Scan("{\"tote\":\"t-01\"}");
+            await Until(() => viewModel.PickingSlipItems is var items && items.Count == 2 && items[1].Tote == "t-01" && !viewModel.IsBusy, "the tote in lower case");
+            Tap(Rows(page, "pickingslipitems")[1]);
+            Assert.Equal("T-01", viewModel.SelectedTotePallet.Name);
+            Press(Named<Button>(page, "Close"));
+
+            Answer("Yes");
             Press(Named<Button>(page, "Process"));
             var pick = await OnTop<PickPage>();
             Assert.True(slip.IsProcessed);
@@ -133,6 +140,13 @@ namespace GalveTro.Tests
             Named<Picker>(page, "TotePicker").SelectedIndex = 1;
             Press(Named<Button>(page, "Apply"));
             await Until(() => single.QuantityThisReceipt == 6 && single.Tote == "T-01" && !viewModel.IsReceiving, "the edited line");
+
+            Answer("Yes");
+            Scan("{\"tote\":\"T-77\"}");
+            await Until(() => viewModel.GoodsReceivingItems is var items && items.Count == 2 && items[1].Tote == "T-77" && !viewModel.IsBusy, "a tote that is not listed");
+            row.BindingContext = viewModel.GoodsReceivingItems[1];
+            Tap(row);
+            Assert.False(viewModel.IsReceiving);
 
             Press(Named<Button>(page, "Balance"));
             var invoiceTotal = Named<Entry>(page, "AmountInvoiceTotalEntry");

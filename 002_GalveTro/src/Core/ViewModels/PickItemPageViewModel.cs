@@ -221,11 +221,12 @@ namespace GalveTro.Core.ViewModels
                     {
                         Quantity = SelectedPickingSlipItem.QuantityPicked;
 
-                        // A blank tote gives an empty TotePallet. A tote name missing from
-                        // TotePallets makes First throw here, and the panel does not open.
-                        SelectedTotePallet = String.IsNullOrWhiteSpace(SelectedPickingSlipItem.Tote) ? new TotePallet() : TotePallets.First(t => t.Name.Equals(SelectedPickingSlipItem.Tote));
+                        // A blank tote gives an empty TotePallet; names match ignoring case, as a
+                        // tote scan does. A tote name missing from TotePallets gives none, and the
+                        // panel does not open.
+                        SelectedTotePallet = String.IsNullOrWhiteSpace(SelectedPickingSlipItem.Tote) ? new TotePallet() : TotePallets.FirstOrDefault(t => t.Name.Equals(SelectedPickingSlipItem.Tote, StringComparison.InvariantCultureIgnoreCase));
 
-                        IsPicking = true;
+                        IsPicking = SelectedTotePallet != null;
                     }
                 });
             }

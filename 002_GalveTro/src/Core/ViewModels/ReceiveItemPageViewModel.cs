@@ -307,8 +307,11 @@ namespace GalveTro.Core.ViewModels
                     if (!SelectedGoodsReceivingItem.IsProcessed)
                     {
                         Quantity = SelectedGoodsReceivingItem.QuantityThisReceipt;
-                        SelectedTotePallet = string.IsNullOrWhiteSpace(SelectedGoodsReceivingItem.Tote) ? new TotePallet() : TotePallets.Where(t => t.Name.Equals(SelectedGoodsReceivingItem.Tote)).First();
-                        IsReceiving = true;
+                        // A blank tote gives an empty TotePallet; names match ignoring case, as a
+                        // tote scan does. A tote name missing from TotePallets gives none, and the
+                        // panel does not open.
+                        SelectedTotePallet = string.IsNullOrWhiteSpace(SelectedGoodsReceivingItem.Tote) ? new TotePallet() : TotePallets.Where(t => t.Name.Equals(SelectedGoodsReceivingItem.Tote, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+                        IsReceiving = SelectedTotePallet != null;
                     }
                 });
             }
