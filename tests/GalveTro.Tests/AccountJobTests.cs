@@ -73,6 +73,8 @@ namespace GalveTro.Tests
             Press(Named<Button>(Top, "RefreshButton"));
             await Until(() => Named<Label>(Top, "RegistrationName").Text == "Acme Renamed", "the page to show the server's answer");
             Assert.Equal("Acme Renamed", new RegistrationStore().GetRegistration("ACME").Name);
+            var viewModel = (LoginPageViewModel)Top.BindingContext;
+            Assert.Same(viewModel.Registrations[viewModel.SelectedRegistrationIndex], viewModel.SelectedRegistration);
         }
 
         [Fact]
@@ -93,6 +95,8 @@ namespace GalveTro.Tests
             await Until(() => new RegistrationStore().GetRegistrations().Count == 1, "ACME to go");
             Assert.Equal("GLOBEX", Assert.Single(Server.Devices.Values).CustomerCode);
             await WaitIdle(login);
+            Assert.False(Named<Picker>(login, "RegistrationPicker").IsVisible);
+            Assert.True(Named<Label>(login, "RegistrationName").IsVisible);
 
             Answer("Yes");
             Press(Named<Button>(login, "UnregisterButton"));

@@ -9,6 +9,7 @@ using GalveTro.Core.Services.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -191,7 +192,7 @@ namespace GalveTro.Core.ViewModels
                                 var store = new RegistrationStore();
                                 await store.Update(response.Data);
                                 Registrations = store.GetRegistrations();
-                                SelectedRegistration = response.Data;
+                                SelectedRegistration = Registrations.First(r => r.CustomerCode.Equals(response.Data.CustomerCode));
                                 SelectedRegistrationIndex = Registrations.IndexOf(SelectedRegistration);
                             }
                             else
@@ -272,8 +273,8 @@ namespace GalveTro.Core.ViewModels
                             {
                                 this.SetProperty(ref _selectedRegistrationIndex, 0);
                                 SelectedRegistration = Registrations[_selectedRegistrationIndex];
-                                OnPropertyChanged(nameof(HasSingleRegistration));
-                                OnPropertyChanged(nameof(HasMultipleRegistrations));
+                                HasSingleRegistration = Registrations.Count.Equals(1);
+                                HasMultipleRegistrations = Registrations.Count > 1;
                             }
                             
                             if (!string.IsNullOrWhiteSpace(response.Data.Error))
