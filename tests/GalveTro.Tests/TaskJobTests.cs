@@ -55,6 +55,8 @@ namespace GalveTro.Tests
             Answer("Yes");
             Scan("{\"tote\":\"T-01\"}");
             await Until(() => single.Tote == "T-01" && multi.Tote == "T-01" && viewModel.PickingSlipItems.Count == 2 && !viewModel.IsBusy, "the tote on every line");
+            // Every tote, not only the order's that the Fulfilment tab loaded.
+            Assert.Equal(new[] { "", "T-01", "T-02", "T-03", "T-09" }, viewModel.TotePallets.Select(t => t.Name));
 
             Tap(Rows(page, "pickingslipitems")[0]);
             Assert.True(viewModel.IsPicking);

@@ -500,9 +500,10 @@ namespace GalveTro.Core.ViewModels
                             TotePallets = response.Data.Totes;
                             TotePallets.Insert(0, new TotePallet { Id = 0, Name = string.Empty, IsActive = true });
 
-                            // Filtered results are written to the same key as the full list, so
-                            // the next unfiltered call reads this filtered list from the cache.
-                            _cacheService.SetValue($"TotePallets-{Registration.CustomerCode}", TotePallets, 1);
+                            // Only the full list is cached; a filtered one is kept by this
+                            // instance alone.
+                            if (referenceId == null)
+                                _cacheService.SetValue($"TotePallets-{Registration.CustomerCode}", TotePallets, 1);
 
                             IsBusy = false;
                         }
