@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using GalveTro.Core.ViewModels;
 using GalveTro.UI.Renderers;
 using GalveTro.UI.Views;
+using Microsoft.AspNetCore.SignalR.Client;
 using Xamarin.Forms;
 using Xunit;
 
@@ -225,11 +226,14 @@ namespace GalveTro.Tests
         public async Task LinkedWebPageIsToldEachStep()
         {
             var tabs = await StartLoggedIn();
+            var tabsConnection = ViewModelBase._hubConnection;
             Scan("{\"Token\":\"web-9\"}");
             await OpenPickingSlip(await OrderWithStaff(tabs));
 
             await Until(() => Server.HubCalls.TryGetValue("web-9", out var calls) && calls.Contains("EditGridItem(#picking-slips-grid, 1)"), "the grid row to be edited");
             Assert.Equal(new[] { "Navigate(fulfilment, 100)", "SelectTab(.tabstrip, 1)", "RefreshGrid(#picking-slips-grid)", "EditGridItem(#picking-slips-grid, 1)" }, Server.HubCalls["web-9"]);
+            // The pages opened since have each replaced the shared connection, and closed the one before.
+            await Until(() => tabsConnection.State == HubConnectionState.Disconnected, "the tabs' hub connection to close");
         }
     }
 }

@@ -77,7 +77,8 @@ namespace GalveTro.Core.ViewModels
                 var url = Registration.APIUrl.Replace("api/mobile", "ScanHub");
 
                 // Each construction with a registration builds a new connection and replaces the
-                // shared one for every instance.
+                // shared one for every instance; the one replaced is stopped and disposed.
+                _ = _hubConnection?.DisposeAsync();
                 _hubConnection = new HubConnectionBuilder().WithUrl(url).Build();
                 // Not awaited, so the constructor returns before the hub connects; Hub* calls made
                 // before then are skipped by their state check.
