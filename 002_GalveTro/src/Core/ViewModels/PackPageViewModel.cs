@@ -212,10 +212,9 @@ namespace GalveTro.Core.ViewModels
 
                     var staff = SelectedStaff;
 
-                    // This is a substring test on one literal string, not a list lookup. A status
-                    // such as "Goods" or an empty string also counts as final and skips the
+                    // A dispatched, delivered or cancelled invoice is final and skips the
                     // assignment.
-                    if ("Goods Dispatched, Goods Delivered, Cancelled".Contains(SelectedInvoice.Status) == false)
+                    if (new[] { "Goods Dispatched", "Goods Delivered", "Cancelled" }.Contains(SelectedInvoice.Status) == false)
                     {
                         if (string.IsNullOrWhiteSpace(SelectedInvoice.ActionedBy))
                         {

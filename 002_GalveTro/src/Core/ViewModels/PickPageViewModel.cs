@@ -156,10 +156,9 @@ namespace GalveTro.Core.ViewModels
             var staff = SelectedStaff;
 
 
-            // Status is tested as a substring of this combined text, so "Fully Picked" and
-            // "Cancelled" slips keep their ActionedBy unchanged, while any other status may be
-            // reassigned.
-            if (!"Fully Picked, Cancelled".Contains(SelectedPickingSlip.Status))
+            // "Fully Picked" and "Cancelled" slips keep their ActionedBy unchanged, while any other
+            // status may be reassigned.
+            if (!new[] { "Fully Picked", "Cancelled" }.Contains(SelectedPickingSlip.Status))
             {
                 if (String.IsNullOrWhiteSpace(SelectedPickingSlip.ActionedBy))
                 {

@@ -194,9 +194,8 @@ namespace GalveTro.Core.ViewModels
         {
             this.SelectedGoodsReceiving = (GoodsReceiving)e;
             var selectedStaff = this.SelectedStaff;
-            // A substring test on one comma-joined string: any Status contained in it, including
-            // an empty one, skips reassignment.
-            if (!"All Goods Received, Cancelled".Contains(this.SelectedGoodsReceiving.Status))
+            // Only an "All Goods Received" or "Cancelled" voucher skips reassignment.
+            if (!new[] { "All Goods Received", "Cancelled" }.Contains(this.SelectedGoodsReceiving.Status))
             {
                 // An unassigned voucher always gets the current staff name, even a blank one; an
                 // assigned one is taken over only by a non-blank, different name.

@@ -319,7 +319,7 @@ namespace GalveTro.Core.ViewModels
             // ifs, so one payload can match several and raise OnScanComplete more than once.
             if (text.Contains("{"))
             {
-                if (page.Equals("HomePage") && text.Substring(0, 10).ToLowerInvariant().Contains("token"))
+                if (page.Equals("HomePage") && text.Substring(0, Math.Min(10, text.Length)).ToLowerInvariant().Contains("token"))
                 {
                     var session = GetObjectFromJson<Session>(text);
                     Preferences.Set("SessionToken", session.Token);
@@ -328,7 +328,7 @@ namespace GalveTro.Core.ViewModels
                     OnScanComplete.Invoke(this, data);
                 }
 
-                if (page.Equals("FulfilmentPage") && text.Substring(0, 15).ToLowerInvariant().Contains("fulfilmentid"))
+                if (page.Equals("FulfilmentPage") && text.Substring(0, Math.Min(15, text.Length)).ToLowerInvariant().Contains("fulfilmentid"))
                 {
                     var fulfilment = GetObjectFromJson<Fulfilment>(text);
                     ScanResult = fulfilment.Code;
@@ -336,7 +336,7 @@ namespace GalveTro.Core.ViewModels
                     OnScanComplete.Invoke(this, data);
                 }
 
-                if (text.Substring(0, 10).ToLowerInvariant().Contains("cde"))
+                if (text.Substring(0, Math.Min(10, text.Length)).ToLowerInvariant().Contains("cde"))
                 {
                     var item = GetObjectFromJson<ItemScan>(text);
 
@@ -377,7 +377,7 @@ namespace GalveTro.Core.ViewModels
                     OnScanComplete.Invoke(this, data);
                 }
 
-                if (text.Substring(0, 10).ToLowerInvariant().Contains("tote"))
+                if (text.Substring(0, Math.Min(10, text.Length)).ToLowerInvariant().Contains("tote"))
                 {
                     // On pages other than these two the event is still raised, with Type General.
                     switch (page)
