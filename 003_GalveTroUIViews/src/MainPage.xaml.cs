@@ -8,9 +8,8 @@ namespace GalveTro.UI.Views
 {
     public partial class MainPage : TabbedPage, IDestructible
     {
-        public MainPage()
+        public MainPage() : this(0)
         {
-            InitializeComponent();
         }
 
         public MainPage(int defaultTab = 0)

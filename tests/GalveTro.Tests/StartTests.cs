@@ -38,6 +38,14 @@ namespace GalveTro.Tests
 
             Assert.True(home.BrowserLinked);
             Assert.Equal("web-7", Preferences.Get("SessionToken", null));
+
+            // Tabs made without a tab index take the scanner's barcodes too.
+            ((MainPage)Top).Destroy();
+            var tabs = new MainPage();
+            tabs.Children[0].BindingContext = home = (HomePageViewModel)App.Container.Resolve(typeof(HomePageViewModel));
+            App.MainPage = new NavigationPage(tabs);
+            MessagingCenter.Send(App, "ScanBarcode", "{\"Token\":\"web-8\"}");
+            Assert.True(home.BrowserLinked);
         }
     }
 }
