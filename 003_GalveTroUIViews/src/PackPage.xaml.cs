@@ -14,9 +14,8 @@ namespace GalveTro.UI.Views {
 
             if (BindingContext != null) {
                 var vm = (ViewModelBase)BindingContext;
-                // Scan results go to the view model of whichever page is on top of the navigation
-                // stack, not necessarily this page's.
-                vm.OnScanComplete += (s, p) => ((Xamarin.Forms.Application.Current.MainPage as NavigationPage).CurrentPage.BindingContext as PackPageViewModel).ScanComplete(s, p);
+                // Scan results go to the view model that raised them, this page's own.
+                vm.OnScanComplete += (s, p) => ((PackPageViewModel)s).ScanComplete(s, p);
             }
         }        
     }

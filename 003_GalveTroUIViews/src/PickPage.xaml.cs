@@ -16,11 +16,10 @@ namespace GalveTro.UI.Views
 		{
 			base.OnBindingContextChanged();
 
-			// Scans route to the NavigationPage's current page view model; anything other than a
-			// PickPageViewModel there makes the casts throw.
+			// Scans route to the view model that raised them, this page's own.
 			if (BindingContext != null)
 			{
-				((ViewModelBase)BindingContext).OnScanComplete += (s, p) => ((PickPageViewModel)((ViewModelBase)((BindableObject)((NavigationPage)Application.Current.MainPage).CurrentPage).BindingContext)).ScanComplete(s, p);
+				((ViewModelBase)BindingContext).OnScanComplete += (s, p) => ((PickPageViewModel)s).ScanComplete(s, p);
 			}
 		}
 	}

@@ -16,13 +16,12 @@ namespace GalveTro.UI.Views
         {
             base.OnBindingContextChanged();
 
-            // Scans go to the top page of the main NavigationPage, and the cast throws unless that
-            // page's context is a ReceivePageViewModel.
+            // Scans go to the view model that raised them, this page's own.
             if (BindingContext != null)
             {
                 ((ViewModelBase)BindingContext).OnScanComplete += (s, p) =>
                 {
-                    ((ReceivePageViewModel)((NavigationPage)Application.Current.MainPage).CurrentPage.BindingContext).ScanComplete(s, p);
+                    ((ReceivePageViewModel)s).ScanComplete(s, p);
                 };
             }
         }

@@ -217,9 +217,14 @@ namespace GalveTro.Tests
             Assert.Equal(4, Order.InvoiceItems[1].QuantityDelivered);
 
             await Until(() => Rows(pack, "invoices").Count == 2, "the reloaded invoices");
+            Press(Descendants(pack).OfType<ImageButton>().First(b => (string)b.CommandParameter == "PackPage"));
             Tap(Rows(pack, "invoices")[1]);
             var opened = await OnTop<PackItemPage>();
             Assert.Equal("INV3002", ((PackItemPageViewModel)opened.BindingContext).Invoice.Code);
+
+            // The camera opened on the invoices page answers there, whatever page is on top now.
+            Answer("{\"cde\":\"INV3002\"}");
+            await Until(() => Output.Contains("Invoicing Error: Invoice INV3002 could not be found"), "the camera's scan on the invoices page");
         }
 
         [Fact]
