@@ -41,6 +41,15 @@ namespace GalveTro.Tests
             Press(Named<Button>(page, "Process"));
             await Until(() => Output.Contains("Picking Error: No items picked."), "the empty pick's alert");
 
+            // A line without a tote takes a quantity with none chosen, after another line's tote was.
+            Tap(Rows(page, "pickingslipitems")[1]);
+            Descendants(page).OfType<Picker>().Single().SelectedIndex = 1;
+            Press(Named<Button>(page, "Close"));
+            Tap(Rows(page, "pickingslipitems")[0]);
+            Descendants(page).OfType<DecimalEntry>().Single().Text = "1";
+            Press(Named<Button>(page, "Apply"));
+            await Until(() => single.QuantityPicked == 1 && !viewModel.IsPicking, "the line without a tote");
+
             Scan("{\"cde\":\"SP1001\",\"pmn\":\"PM-100\",\"b\":\"Bosch\",\"c\":\"New\",\"w\":\"WH1\",\"bl\":\"A-01\",\"qty\":3}");
             await Until(() => single.QuantityPicked == 3 && viewModel.PickingSlipItems.Count == 2 && !viewModel.IsBusy, "the first single-label pick");
             Scan("{\"cde\":\"SP1001\",\"pmn\":\"PM-100\",\"b\":\"Bosch\",\"c\":\"New\",\"w\":\"WH1\",\"bl\":\"A-01\",\"qty\":4}");
@@ -124,16 +133,26 @@ namespace GalveTro.Tests
             Scan("{\"cde\":\"PO2001\",\"pmn\":\"PM-400\",\"b\":\"NGK\",\"c\":\"New\",\"lt\":2,\"qty\":5}");
             await Until(() => multi.QuantityThisReceipt == 10 && viewModel.GoodsReceivingItems.Count == 2 && !viewModel.IsBusy, "the multi label to add");
 
+            // A line without a tote takes a quantity with none chosen, after another line's tote was.
+            var list = Named<CollectionView>(page, "goodsreceivingitems");
+            var row = (View)list.ItemTemplate.CreateContent();
+            row.Parent = list;
+            row.BindingContext = viewModel.GoodsReceivingItems[1];
+            Tap(row);
+            Named<Picker>(page, "TotePicker").SelectedIndex = 1;
+            Press(Named<Button>(page, "Close"));
+            row.BindingContext = viewModel.GoodsReceivingItems[0];
+            Tap(row);
+            Press(Named<Button>(page, "Apply"));
+            await Until(() => !viewModel.IsReceiving && !viewModel.IsBusy, "the line without a tote");
+
             Press(Named<Button>(page, "Process"));
             await Until(() => Output.Contains("Receiving Warning: Please allocate Tote / Pallette"), "the missing tote's alert");
             Answer("Yes");
             Scan("{\"tote\":\"T-02\"}");
             await Until(() => single.Tote == "T-02" && multi.Tote == "T-02" && viewModel.GoodsReceivingItems.Count == 2 && !viewModel.IsBusy, "the tote on every line");
 
-            var list = Named<CollectionView>(page, "goodsreceivingitems");
-            var row = (View)list.ItemTemplate.CreateContent();
             row.BindingContext = viewModel.GoodsReceivingItems[0];
-            row.Parent = list;
             Tap(row);
             Assert.True(viewModel.IsReceiving);
             Named<Entry>(page, "QuantityEntry").Text = "7";

@@ -463,7 +463,8 @@ namespace GalveTro.Core.ViewModels
 
                     SelectedPickingSlipItem.QuantityOutstanding = SelectedPickingSlipItem.QuantityAvailable - SelectedPickingSlipItem.QuantityCancelled - SelectedPickingSlipItem.QuantityTotalPicked - SelectedPickingSlipItem.QuantityPicked;
 
-                    SelectedPickingSlipItem.Tote = SelectedTotePallet.Name;
+                    // No tote chosen in the picker leaves the item's tote blank.
+                    SelectedPickingSlipItem.Tote = SelectedTotePallet?.Name;
 
                     IsBusy = true;
 

@@ -584,8 +584,8 @@ namespace GalveTro.Core.ViewModels
                     SelectedGoodsReceivingItem.QuantityThisReceipt = Quantity;
                     SelectedGoodsReceivingItem.QuantityOutstanding = SelectedGoodsReceivingItem.QuantityPurchased - SelectedGoodsReceivingItem.QuantityReceived - SelectedGoodsReceivingItem.QuantityThisReceipt;
                     // The tote is taken from the picker as it is. An empty TotePallet sets
-                    // whatever Name it holds.
-                    SelectedGoodsReceivingItem.Tote = SelectedTotePallet.Name;
+                    // whatever Name it holds, and no tote chosen leaves it blank.
+                    SelectedGoodsReceivingItem.Tote = SelectedTotePallet?.Name;
 
                     IsBusy = true;
                     await Task.Delay(500);
