@@ -87,14 +87,7 @@ namespace GalveTro.Core.ViewModels
                             return;
                         }
 
-                        if (SelectedInvoiceItem.LabelType.Equals("Single", StringComparison.InvariantCultureIgnoreCase))
-                        {
-                            SelectedInvoiceItem.QuantityThisInvoice = item.qty;
-                        }
-                        else
-                        {
-                            SelectedInvoiceItem.QuantityThisInvoice += item.qty;
-                        }
+                        SelectedInvoiceItem.QuantityThisInvoice = packed;
                         // Outstanding is recomputed from sold minus already delivered minus this
                         // invoice, not decremented by the scan; e.g. sold 10, delivered 4, this
                         // invoice 5 gives 1 outstanding.
