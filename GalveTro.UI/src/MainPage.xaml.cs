@@ -22,18 +22,18 @@ namespace GalveTro.UI.Views
             // The scanner may send from another thread; the scan is handled on the main thread.
             MessagingCenter.Subscribe<App, string>(this, "ScanBarcode", (sender, message) => Device.BeginInvokeOnMainThread(() =>
             {
-                var tabbed = (((Application.Current.MainPage as NavigationPage).RootPage) as TabbedPage).CurrentPage;
-                var tab = tabbed.ToString().Replace("GalveTro.UI.Views.", "");
+                var currentTab = (((Application.Current.MainPage as NavigationPage).RootPage) as TabbedPage).CurrentPage;
+                var tab = currentTab.ToString().Replace("GalveTro.UI.Views.", "");
 
-                var cp = (Application.Current.MainPage as NavigationPage).CurrentPage;
-                var page = cp.ToString().Replace("GalveTro.UI.Views.", "");
+                var topPage = (Application.Current.MainPage as NavigationPage).CurrentPage;
+                var page = topPage.ToString().Replace("GalveTro.UI.Views.", "");
 
                 // While MainPage is on top, the selected tab's view model gets the scan. Otherwise
                 // the pushed page's view model gets it. Each is passed its own type name.
                 if (page.Equals("MainPage", StringComparison.InvariantCultureIgnoreCase))
-                    ((ViewModelBase)tabbed.BindingContext).AutoScanCommand(tab, message);
+                    ((ViewModelBase)currentTab.BindingContext).AutoScanCommand(tab, message);
                 else
-                    ((ViewModelBase)cp.BindingContext).AutoScanCommand(page, message);
+                    ((ViewModelBase)topPage.BindingContext).AutoScanCommand(page, message);
             }));
         }
 

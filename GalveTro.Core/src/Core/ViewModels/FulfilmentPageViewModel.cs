@@ -59,15 +59,15 @@ namespace GalveTro.Core.ViewModels
                 {
                     // Badge codes match ignoring case; if two staff share a code, the last match
                     // wins.
-                    foreach (Models.Staff s1 in Staff)
+                    foreach (Models.Staff staffMember in Staff)
                     {
-                        if (s1.Code != null && s1.Code.Equals(p.Text, StringComparison.InvariantCultureIgnoreCase))
+                        if (staffMember.Code != null && staffMember.Code.Equals(p.Text, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            SelectedStaffMember = s1;
-                            SelectedStaffMemberIndex = Staff.IndexOf(s1);
+                            SelectedStaffMember = staffMember;
+                            SelectedStaffMemberIndex = Staff.IndexOf(staffMember);
                             // Remembered per customer so the chosen staff member outlasts page
                             // changes until Close clears it.
-                            _cacheService.SetValue<GalveTro.Core.Models.Staff>("StaffMember-" + Registration.CustomerCode, s1, 1);
+                            _cacheService.SetValue<GalveTro.Core.Models.Staff>("StaffMember-" + Registration.CustomerCode, staffMember, 1);
                         }
                     }
                 }
@@ -171,8 +171,8 @@ namespace GalveTro.Core.ViewModels
                         // expects CustomerName to be non-null.
                         CustomerOrientation = _fulfilment.CustomerName.Length > 30 ? StackOrientation.Vertical : StackOrientation.Horizontal;
 
-                        FulfilmentRepository FulfilmentRepository = new FulfilmentRepository();
-                        FulfilmentRecord fulfilmentRecord = FulfilmentRepository.Get(response.Data.Code);
+                        FulfilmentRepository fulfilmentRepository = new FulfilmentRepository();
+                        FulfilmentRecord fulfilmentRecord = fulfilmentRepository.Get(response.Data.Code);
 
                         // Creates the local record the first time a code is seen; later loads
                         // refresh only PO number, delivery date and status.
@@ -190,7 +190,7 @@ namespace GalveTro.Core.ViewModels
                                 Status = response.Data.Status
                             };
 
-                            FulfilmentRepository.Create(fulfilmentRecord);
+                            fulfilmentRepository.Create(fulfilmentRecord);
                         }
                         else
                         {
@@ -198,7 +198,7 @@ namespace GalveTro.Core.ViewModels
                             fulfilmentRecord.EstimatedDeliveryDate = response.Data.EstimatedDeliveryDate;
                             fulfilmentRecord.Status = response.Data.Status;
 
-                            FulfilmentRepository.Update(fulfilmentRecord);
+                            fulfilmentRepository.Update(fulfilmentRecord);
                         }
 
 

@@ -33,9 +33,9 @@ namespace GalveTro.Core.ViewModels
         {
             // The customer is looked up by the code saved in Preferences; with no match,
             // placeholder text is shown.
-            var companyRecord = new Data.CustomerRepository().Get(Preferences.Get("CustomerCode", string.Empty));
+            var customerRecord = new Data.CustomerRepository().Get(Preferences.Get("CustomerCode", string.Empty));
 
-            if (companyRecord == null)
+            if (customerRecord == null)
             {
                 CustomerId = 0;
                 CustomerCode = string.Empty;
@@ -44,14 +44,14 @@ namespace GalveTro.Core.ViewModels
             }
             else
             {
-                CustomerId = companyRecord.CustomerId;
-                CustomerCode = companyRecord.CustomerCode;
-                CustomerName = companyRecord.Name;
-                UserName = companyRecord.UserName;
+                CustomerId = customerRecord.CustomerId;
+                CustomerCode = customerRecord.CustomerCode;
+                CustomerName = customerRecord.Name;
+                UserName = customerRecord.UserName;
 
                 // The factory runs each time the image is read, so it opens a fresh stream at
                 // position 0 every time.
-                CustomerLogo = ImageSource.FromStream(() => new MemoryStream(companyRecord.Logo) { Position = 0 });
+                CustomerLogo = ImageSource.FromStream(() => new MemoryStream(customerRecord.Logo) { Position = 0 });
             }
 
             // A linked browser means a non-empty stored SessionToken.

@@ -59,9 +59,9 @@ namespace GalveTro.Core.ViewModels
 
                         // A scan matches a line only when part master number, brand, condition and
                         // lead time all agree; the first match wins if several lines share them.
-                        InvoiceItem SelectedInvoiceItem = InvoiceItems.FirstOrDefault(i => i.PartMasterNumber.Equals(item.pmn) && i.Brand.Equals(item.b) && i.Condition.Equals(item.c) && i.LeadTimeId.Equals(item.lt));
+                        InvoiceItem scannedItem = InvoiceItems.FirstOrDefault(i => i.PartMasterNumber.Equals(item.pmn) && i.Brand.Equals(item.b) && i.Condition.Equals(item.c) && i.LeadTimeId.Equals(item.lt));
 
-                        if (SelectedInvoiceItem == null)
+                        if (scannedItem == null)
                         {
                             Device.BeginInvokeOnMainThread(async () => await UserDialogs.Instance.AlertAsync("Invoice Item:" + Environment.NewLine + item.pmn + " " + item.b + " " + item.c + Environment.NewLine + "could not be found...", "Picking Error"));
                             return;
@@ -70,9 +70,9 @@ namespace GalveTro.Core.ViewModels
                         // A line with nothing outstanding is refused before the quantity changes,
                         // so a repeat scan cannot push the outstanding count below zero through
                         // this check.
-                        if (SelectedInvoiceItem.QuantityOutstanding.Equals(0))
+                        if (scannedItem.QuantityOutstanding.Equals(0))
                         {
-                            Device.BeginInvokeOnMainThread(async () => await UserDialogs.Instance.AlertAsync("All Items for: " + Environment.NewLine + SelectedInvoiceItem.PartNumber + " " + SelectedInvoiceItem.Brand + " " + SelectedInvoiceItem.Condition + Environment.NewLine + "has been selected...", "Picking Warning"));
+                            Device.BeginInvokeOnMainThread(async () => await UserDialogs.Instance.AlertAsync("All Items for: " + Environment.NewLine + scannedItem.PartNumber + " " + scannedItem.Brand + " " + scannedItem.Condition + Environment.NewLine + "has been selected...", "Picking Warning"));
                             return;
                         }
 
@@ -80,24 +80,24 @@ namespace GalveTro.Core.ViewModels
                         // replaces the count; any other label type adds its quantity to what is
                         // already packed. As on the manual path, the count may not exceed what is
                         // available to invoice.
-                        var packed = SelectedInvoiceItem.LabelType.Equals("Single", StringComparison.InvariantCultureIgnoreCase) ? item.qty : SelectedInvoiceItem.QuantityThisInvoice + item.qty;
-                        if (packed > SelectedInvoiceItem.QuantityAvailableToInvoice)
+                        var packed = scannedItem.LabelType.Equals("Single", StringComparison.InvariantCultureIgnoreCase) ? item.qty : scannedItem.QuantityThisInvoice + item.qty;
+                        if (packed > scannedItem.QuantityAvailableToInvoice)
                         {
                             Device.BeginInvokeOnMainThread(() => UserDialogs.Instance.Toast("Please enter a valid quantity"));
                             return;
                         }
 
-                        SelectedInvoiceItem.QuantityThisInvoice = packed;
+                        scannedItem.QuantityThisInvoice = packed;
                         // Outstanding is recomputed from sold minus already delivered minus this
                         // invoice, not decremented by the scan; e.g. sold 10, delivered 4, this
                         // invoice 5 gives 1 outstanding.
-                        SelectedInvoiceItem.QuantityOutstanding = (SelectedInvoiceItem.QuantitySold - SelectedInvoiceItem.QuantityDelivered) - SelectedInvoiceItem.QuantityThisInvoice;
+                        scannedItem.QuantityOutstanding = (scannedItem.QuantitySold - scannedItem.QuantityDelivered) - scannedItem.QuantityThisInvoice;
 
                         // The remote save and the dashboard refresh run in the background; the
                         // reload below waits for them to end, so it reads the new quantity back.
                         var save = Task.Run(async () =>
                         {
-                            await Update(SelectedInvoiceItem.Id.ToString(), "TransactionInvoiceItem", "QuantityThisInvoice", SelectedInvoiceItem.QuantityThisInvoice.ToString("0"));
+                            await Update(scannedItem.Id.ToString(), "TransactionInvoiceItem", "QuantityThisInvoice", scannedItem.QuantityThisInvoice.ToString("0"));
                             await HubRefreshGrid("#invoice-item-grid");
                         });
 
@@ -179,37 +179,37 @@ namespace GalveTro.Core.ViewModels
                 {
                     { "transactionId" , transactionId.ToString() }
                 };
-                Dictionary<string, string> header = new Dictionary<string, string>
+                Dictionary<string, string> headers = new Dictionary<string, string>
                 {
                     { "Authorization", "Bearer " + Registration.APIToken}
                 };
 
-                Response<PackItem> resp = await service.GetAsync<PackItem>(apiParams, Registration.APIUrl, "getinvoiceitems", header);
-                if (resp.IsSuccess)
+                Response<PackItem> response = await service.GetAsync<PackItem>(apiParams, Registration.APIUrl, "getinvoiceitems", headers);
+                if (response.IsSuccess)
                 {
-                    if (String.IsNullOrWhiteSpace(resp.Data.Error))
+                    if (String.IsNullOrWhiteSpace(response.Data.Error))
                     {
-                        InvoiceItems = resp.Data.InvoiceItems;
+                        InvoiceItems = response.Data.InvoiceItems;
                         IsBusy = false;
                         return;
                     }
 
-                    await UserDialogs.Instance.AlertAsync(resp.Data.Error, "Pack Item Error");
+                    await UserDialogs.Instance.AlertAsync(response.Data.Error, "Pack Item Error");
                     IsBusy = false;
                     return;
                 }
 
-                await UserDialogs.Instance.AlertAsync(resp.Message, "Pack Item Error");
+                await UserDialogs.Instance.AlertAsync(response.Message, "Pack Item Error");
             }
             catch (Exception ex)
             {
                 // The inner exception's message is preferred when present, since it usually names
                 // the underlying network or parsing failure.
-                string str = ex.Message.ToString();
+                string message = ex.Message.ToString();
                 if (ex.InnerException != null)
-                    str = ex.InnerException.Message.ToString();
+                    message = ex.InnerException.Message.ToString();
 
-                await UserDialogs.Instance.AlertAsync(str, "Pack Item Error");
+                await UserDialogs.Instance.AlertAsync(message, "Pack Item Error");
             }
 
             IsBusy = false;
@@ -248,26 +248,26 @@ namespace GalveTro.Core.ViewModels
                     {
                         // The user name sent with the request comes from the locally stored
                         // customer record matching the saved "CustomerCode" preference.
-                        CustomerRecord rec = new CustomerRepository().Get(Preferences.Get("CustomerCode", string.Empty));
+                        CustomerRecord customer = new CustomerRepository().Get(Preferences.Get("CustomerCode", string.Empty));
 
                         HttpClientService service = new HttpClientService();
                         Dictionary<string, string> apiParams = new Dictionary<string, string>
                         {
                             { "transactionId" , Invoice.Id.ToString() },
-                            { "user" , rec.UserName }
+                            { "user" , customer.UserName }
                         };
-                        Dictionary<string, string> header = new Dictionary<string, string>
+                        Dictionary<string, string> headers = new Dictionary<string, string>
                         {
                             { "Authorization", "Bearer " + Registration.APIToken}
                         };
 
-                        Response<Result> resp = await service.GetAsync<Result>(apiParams, Registration.APIUrl, "processinvoice", header);
-                        if (resp.IsSuccess)
+                        Response<Result> response = await service.GetAsync<Result>(apiParams, Registration.APIUrl, "processinvoice", headers);
+                        if (response.IsSuccess)
                         {
                             // An "error" status is reported but still closes the dashboard dialog,
                             // refreshes the invoices grid and navigates back, the same as success.
-                            if (resp.Data.Status.Equals("error", StringComparison.InvariantCultureIgnoreCase))
-                                await UserDialogs.Instance.AlertAsync(resp.Data.Message, "Process Error");
+                            if (response.Data.Status.Equals("error", StringComparison.InvariantCultureIgnoreCase))
+                                await UserDialogs.Instance.AlertAsync(response.Data.Message, "Process Error");
 
                             await HubCloseDialog("#invoiceDialog");
                             await HubRefreshGrid("#sales-invoices-grid");
@@ -276,15 +276,15 @@ namespace GalveTro.Core.ViewModels
                             return;
                         }
 
-                        await UserDialogs.Instance.AlertAsync(resp.Message, "Process Error");
+                        await UserDialogs.Instance.AlertAsync(response.Message, "Process Error");
                     }
                     catch (Exception ex)
                     {
-                        string str = ex.Message.ToString();
+                        string message = ex.Message.ToString();
                         if (ex.InnerException != null)
-                            str = ex.InnerException.Message.ToString();
+                            message = ex.InnerException.Message.ToString();
 
-                        await UserDialogs.Instance.AlertAsync(str, "Process Error");
+                        await UserDialogs.Instance.AlertAsync(message, "Process Error");
                     }
 
                     IsBusy = false;

@@ -145,7 +145,7 @@ namespace GalveTro.Core.ViewModels
 
                 var client = new HttpClientService();
 
-                var headers = new System.Collections.Generic.Dictionary<string, string>()
+                var parameters = new System.Collections.Generic.Dictionary<string, string>()
                 {
                     {"quoteid", quoteId.ToString()},
                 };
@@ -155,7 +155,7 @@ namespace GalveTro.Core.ViewModels
                     {"Authorization", "Bearer " + Registration.APIToken},
                 };
 
-                var serviceResponse = await client.GetAsync<Pack>(headers, Registration.APIUrl, "getinvoices", authHeaders);
+                var serviceResponse = await client.GetAsync<Pack>(parameters, Registration.APIUrl, "getinvoices", authHeaders);
 
                 if (serviceResponse.IsSuccess)
                 {
@@ -245,18 +245,18 @@ namespace GalveTro.Core.ViewModels
                     // cancelled ones.
                     await Update(SelectedInvoice.Id.ToString(), "Transaction", "LockedBy", "Device User");
 
-                    var quotationIndex = Invoices.IndexOf(SelectedInvoice);
+                    var currentRow = Invoices.IndexOf(SelectedInvoice);
 
                     // The grid position is one-based. For example, the first invoice, at index 0,
                     // is sent as "1". An invoice not in the list gives -1, which becomes "0".
-                    quotationIndex++;
+                    currentRow++;
 
-                    await HubEditGridItem("#sales-invoices-grid", quotationIndex.ToString("0"));
+                    await HubEditGridItem("#sales-invoices-grid", currentRow.ToString("0"));
 
-                    NavigationParameters prms = new NavigationParameters();
-                    prms.Add("invoice", SelectedInvoice);
+                    NavigationParameters navigationParams = new NavigationParameters();
+                    navigationParams.Add("invoice", SelectedInvoice);
 
-                    await NavigationService.NavigateAsync("PackItemPage", prms);
+                    await NavigationService.NavigateAsync("PackItemPage", navigationParams);
                 });
             }
         }

@@ -67,14 +67,14 @@ namespace GalveTro.Core.ViewModels
 
                         // An item matches only if all six scanned fields are equal. Part, brand,
                         // condition, warehouse and bin must all agree, not just the part number.
-                        var SelectedPickingSlipItem = PickingSlipItems.FirstOrDefault(i => i.TransactionId.Equals(id)
+                        var scannedItem = PickingSlipItems.FirstOrDefault(i => i.TransactionId.Equals(id)
                                                                                            && i.PartMasterNumber.Equals(item.pmn)
                                                                                         && i.Brand.Equals(item.b)
                                                                                         && i.Condition.Equals(item.c)
                                                                                            && i.Warehouse.Equals(item.w)
                                                                                            && i.BinLocation.Equals(item.bl));
 
-                        if (SelectedPickingSlipItem == null)
+                        if (scannedItem == null)
                         {
                             Device.BeginInvokeOnMainThread(async () =>
                             {
@@ -84,11 +84,11 @@ namespace GalveTro.Core.ViewModels
                             return;
                         }
 
-                        if (SelectedPickingSlipItem.QuantityOutstanding.Equals(0))
+                        if (scannedItem.QuantityOutstanding.Equals(0))
                         {
                             Device.BeginInvokeOnMainThread(async () =>
                             {
-                                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("All Items for: " + Environment.NewLine + SelectedPickingSlipItem.PartNumber + " " + SelectedPickingSlipItem.Brand + " " + SelectedPickingSlipItem.Condition + Environment.NewLine + "has been picked and/or cancelled...", "Picking Warning");
+                                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("All Items for: " + Environment.NewLine + scannedItem.PartNumber + " " + scannedItem.Brand + " " + scannedItem.Condition + Environment.NewLine + "has been picked and/or cancelled...", "Picking Warning");
                             });
 
                             return;
@@ -97,25 +97,25 @@ namespace GalveTro.Core.ViewModels
                         // A "Single" label carries the full count, so it replaces the picked
                         // quantity. Any other label carries an increment, so each scan adds to it.
                         // For example, two scans of qty 3 give 6.
-                        if (SelectedPickingSlipItem.LabelType.Equals("Single", StringComparison.InvariantCultureIgnoreCase))
+                        if (scannedItem.LabelType.Equals("Single", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            SelectedPickingSlipItem.QuantityPicked = item.qty;
+                            scannedItem.QuantityPicked = item.qty;
                         }
                         else
                         {
-                            SelectedPickingSlipItem.QuantityPicked += item.qty;
+                            scannedItem.QuantityPicked += item.qty;
                         }
 
                         // Outstanding equals available minus cancelled minus previously picked
                         // minus picked now. For example, 10 - 1 - 4 - 3 = 2. Scans are not capped,
                         // so this value can go negative.
-                        SelectedPickingSlipItem.QuantityOutstanding = SelectedPickingSlipItem.QuantityAvailable - SelectedPickingSlipItem.QuantityCancelled - SelectedPickingSlipItem.QuantityTotalPicked - SelectedPickingSlipItem.QuantityPicked;
+                        scannedItem.QuantityOutstanding = scannedItem.QuantityAvailable - scannedItem.QuantityCancelled - scannedItem.QuantityTotalPicked - scannedItem.QuantityPicked;
 
                         // The save runs in the background; the reload below waits for it to end,
                         // so it reads the new quantity back.
                         var save = System.Threading.Tasks.Task.Run(async () =>
                         {
-                            await Update(SelectedPickingSlipItem.Id.ToString(), "TransactionStockPickItem", "QuantityPicked", SelectedPickingSlipItem.QuantityPicked.ToString("0"));
+                            await Update(scannedItem.Id.ToString(), "TransactionStockPickItem", "QuantityPicked", scannedItem.QuantityPicked.ToString("0"));
 
                             await HubRefreshGrid("#stock-pick-item-grid");
                         });
@@ -284,7 +284,7 @@ namespace GalveTro.Core.ViewModels
 
                 var client = new HttpClientService();
 
-                var headers = new System.Collections.Generic.Dictionary<string, string>()
+                var parameters = new System.Collections.Generic.Dictionary<string, string>()
                 {
                     {"transactionId", transactionId.ToString()},
                     {"userEmail", SelectedStaff.Email},
@@ -295,7 +295,7 @@ namespace GalveTro.Core.ViewModels
                     {"Authorization", "Bearer " + Registration.APIToken},
                 };
 
-                var serviceResponse = await client.GetAsync<PickItem>(headers, Registration.APIUrl, "getpickingslipitems", authHeaders);
+                var serviceResponse = await client.GetAsync<PickItem>(parameters, Registration.APIUrl, "getpickingslipitems", authHeaders);
 
                 if (serviceResponse.IsSuccess)
                 {
@@ -392,7 +392,7 @@ namespace GalveTro.Core.ViewModels
 
                         var client = new HttpClientService();
 
-                        var headers = new System.Collections.Generic.Dictionary<string, string>()
+                        var parameters = new System.Collections.Generic.Dictionary<string, string>()
                         {
                             {"transactionId", PickingSlip.Id.ToString()},
                             {"user", customer.UserName},
@@ -403,7 +403,7 @@ namespace GalveTro.Core.ViewModels
                             {"Authorization", "Bearer " + Registration.APIToken},
                         };
 
-                        var serviceResponse = await client.GetAsync<Result>(headers, Registration.APIUrl, "processstockpick", authHeaders);
+                        var serviceResponse = await client.GetAsync<Result>(parameters, Registration.APIUrl, "processstockpick", authHeaders);
 
                         if (serviceResponse.IsSuccess)
                         {

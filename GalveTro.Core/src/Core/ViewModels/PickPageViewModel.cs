@@ -237,14 +237,14 @@ namespace GalveTro.Core.ViewModels
 
                     // An unprocessed slip with the scanned code is preferred. For example, if
                     // revisions 1 and 2 share a code and only 1 is unprocessed, revision 1 opens.
-                    var ps = PickingSlips.FirstOrDefault(i => i.Code.Equals(item.cde) && !i.IsProcessed);
-                    if (ps == null)
+                    var pickingSlip = PickingSlips.FirstOrDefault(i => i.Code.Equals(item.cde) && !i.IsProcessed);
+                    if (pickingSlip == null)
                     {
                         // When every matching slip is processed, the highest Revision is opened
                         // instead.
-                        ps = PickingSlips.OrderByDescending(i => i.Revision).FirstOrDefault(i => i.Code.Equals(item.cde));
+                        pickingSlip = PickingSlips.OrderByDescending(i => i.Revision).FirstOrDefault(i => i.Code.Equals(item.cde));
 
-                        if (ps == null)
+                        if (pickingSlip == null)
                         {
                             // The alert is marshalled to the main thread.
                             Device.BeginInvokeOnMainThread(async () =>
@@ -258,7 +258,7 @@ namespace GalveTro.Core.ViewModels
 
                     // Reuses the tap path, so a scanned slip is actioned, locked and opened
                     // exactly as a tapped one.
-                    PickingSlipCommand.Execute(ps); 
+                    PickingSlipCommand.Execute(pickingSlip); 
 
                 }
                 catch

@@ -81,12 +81,12 @@ namespace GalveTro.Core.ViewModels
                         // item then only matches if its TransactionId is 0.
                         int id = GoodsReceiving.Code.Equals(item.cde) ? GoodsReceiving.Id : 0;
 
-                        GoodsReceivingItem SelectedGoodsReceivingItem = GoodsReceivingItems.FirstOrDefault(i => i.TransactionId.Equals(id) &&
+                        GoodsReceivingItem scannedItem = GoodsReceivingItems.FirstOrDefault(i => i.TransactionId.Equals(id) &&
                                                                                                             i.PartMasterNumber.Equals(item.pmn) &&
                                                                                                             i.Brand.Equals(item.b) &&
                                                                                                             i.Condition.Equals(item.c) &&
                                                                                                             i.LeadTimeId.Equals(item.lt));
-                        if (SelectedGoodsReceivingItem == null)
+                        if (scannedItem == null)
                         {
                             Device.BeginInvokeOnMainThread(async () =>
                             {
@@ -97,12 +97,12 @@ namespace GalveTro.Core.ViewModels
                             return;
                         }
 
-                        if (SelectedGoodsReceivingItem.QuantityOutstanding.Equals(0))
+                        if (scannedItem.QuantityOutstanding.Equals(0))
                         {
                             Device.BeginInvokeOnMainThread(async () =>
                             {
                                 await UserDialogs.Instance.AlertAsync("All Items for: " + Environment.NewLine +
-                                                            SelectedGoodsReceivingItem.PartNumber + " " + SelectedGoodsReceivingItem.Brand + " " + SelectedGoodsReceivingItem.Condition + Environment.NewLine +
+                                                            scannedItem.PartNumber + " " + scannedItem.Brand + " " + scannedItem.Condition + Environment.NewLine +
                                                             "has been received and/or cancelled...", "Picking Warning");
                             });
                             return;
@@ -112,38 +112,38 @@ namespace GalveTro.Core.ViewModels
                         // count. Any other label type adds each scan's quantity to the running
                         // count. For example, scanning qty 5 twice gives 5 on a Single label and
                         // 10 on a multi label.
-                        if (SelectedGoodsReceivingItem.LabelType.Equals("Single", StringComparison.InvariantCultureIgnoreCase))
+                        if (scannedItem.LabelType.Equals("Single", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            SelectedGoodsReceivingItem.QuantityThisReceipt = item.qty;
+                            scannedItem.QuantityThisReceipt = item.qty;
                         }
                         else
                         {
-                            SelectedGoodsReceivingItem.QuantityThisReceipt += item.qty;
+                            scannedItem.QuantityThisReceipt += item.qty;
                         }
                         // The outstanding quantity is recomputed from the purchased figure, not
                         // decremented. Repeat scans therefore stay consistent. For example,
                         // purchased 10, received earlier 3 and this receipt 4 gives 3 outstanding.
                         // A multi-label overscan can push this below zero, because the scan path
                         // does not check the count against the purchased quantity.
-                        SelectedGoodsReceivingItem.QuantityOutstanding = SelectedGoodsReceivingItem.QuantityPurchased - SelectedGoodsReceivingItem.QuantityReceived - SelectedGoodsReceivingItem.QuantityThisReceipt;
+                        scannedItem.QuantityOutstanding = scannedItem.QuantityPurchased - scannedItem.QuantityReceived - scannedItem.QuantityThisReceipt;
 
                         decimal invoicePrice = 0;
                         // invoicePrice stays 0 when the receipt has a parent. In that case the
                         // line's invoice price becomes 0 for this scan.
                         if (GoodsReceiving.ParentId.Equals(0))
                         {
-                            invoicePrice = GoodsReceiving.TypeId.Equals(1) ? SelectedGoodsReceivingItem.UnitPrice : SelectedGoodsReceivingItem.UnitPrice;
+                            invoicePrice = GoodsReceiving.TypeId.Equals(1) ? scannedItem.UnitPrice : scannedItem.UnitPrice;
                         }
 
                         // This rounds half away from zero to 2 places. For example, 3 × 1.335 =
                         // 4.005 becomes 4.01.
-                        SelectedGoodsReceivingItem.InvoicePrice = decimal.Round(SelectedGoodsReceivingItem.QuantityThisReceipt * invoicePrice, 2, MidpointRounding.AwayFromZero);
+                        scannedItem.InvoicePrice = decimal.Round(scannedItem.QuantityThisReceipt * invoicePrice, 2, MidpointRounding.AwayFromZero);
 
                         // The server write runs on a background task; the list reload below waits
                         // for it to end, so it fetches the items with this update.
                         var save = Task.Run(async () =>
                         {
-                            await Update(SelectedGoodsReceivingItem.Id.ToString(), "TransactionGoodsReceivingItem", "QuantityThisReceipt", SelectedGoodsReceivingItem.QuantityThisReceipt.ToString("0"));
+                            await Update(scannedItem.Id.ToString(), "TransactionGoodsReceivingItem", "QuantityThisReceipt", scannedItem.QuantityThisReceipt.ToString("0"));
                             await HubRefreshGrid("#goods-receiving-item-grid");
                         });
 
@@ -165,9 +165,9 @@ namespace GalveTro.Core.ViewModels
                 {
                     try
                     {
-                        ToteScan item = GetObjectFromJson<ToteScan>(p.Text);
+                        ToteScan toteScan = GetObjectFromJson<ToteScan>(p.Text);
 
-                        if (item != null)
+                        if (toteScan != null)
                         {
                             // While the receive panel is open, a tote scan only picks the tote for
                             // the selected item. With the panel closed, it offers to assign the
@@ -176,7 +176,7 @@ namespace GalveTro.Core.ViewModels
                             {
                                 // First throws when no tote name matches. The catch below swallows
                                 // the exception, so an unknown tote changes nothing.
-                                SelectedTotePallet = TotePallets.First(t => t.Name.Equals(item.tote, StringComparison.InvariantCultureIgnoreCase));
+                                SelectedTotePallet = TotePallets.First(t => t.Name.Equals(toteScan.tote, StringComparison.InvariantCultureIgnoreCase));
                             }
                             else
                             {
@@ -185,11 +185,11 @@ namespace GalveTro.Core.ViewModels
                                     // The delay lets the scanner UI settle before the confirm
                                     // dialog is shown.
                                     await Task.Delay(1000);
-                                    if (await UserDialogs.Instance.ConfirmAsync("Do you wish to assign " + item.tote + " to all items on Goods Receiving " + GoodsReceiving.Code + " # " + GoodsReceiving.Revision.ToString("0") + "?", "Confirm", "Yes", "No"))
+                                    if (await UserDialogs.Instance.ConfirmAsync("Do you wish to assign " + toteScan.tote + " to all items on Goods Receiving " + GoodsReceiving.Code + " # " + GoodsReceiving.Revision.ToString("0") + "?", "Confirm", "Yes", "No"))
                                     {
                                         // The receipt id is sent here, not an item id, because
                                         // "ToteAll" applies to the whole receipt.
-                                        await Update(GoodsReceiving.Id.ToString(), "TransactionGoodsReceivingItem", "ToteAll", item.tote, SelectedStaff.Email);
+                                        await Update(GoodsReceiving.Id.ToString(), "TransactionGoodsReceivingItem", "ToteAll", toteScan.tote, SelectedStaff.Email);
                                         await HubRefreshGrid("#goods-receiving-item-grid");
                                         await GetGoodsReceivingItems(GoodsReceiving.Id);
                                     }
@@ -366,16 +366,16 @@ namespace GalveTro.Core.ViewModels
             try
             {
                 HttpClientService httpService = new HttpClientService();
-                var Params = new Dictionary<string, string>
+                var parameters = new Dictionary<string, string>
                 {
                 { "transactionId", transactionId.ToString() }
                 };
-                var Headers = new Dictionary<string, string>
+                var headers = new Dictionary<string, string>
                 {
                     { "Authorization", "Bearer " + Registration.APIToken }
                 };
 
-                Response<ReceiveItem> response = await httpService.GetAsync<ReceiveItem>(Params, Registration.APIUrl, "getgoodsreceivingitems", Headers);
+                Response<ReceiveItem> response = await httpService.GetAsync<ReceiveItem>(parameters, Registration.APIUrl, "getgoodsreceivingitems", headers);
 
                 if (response.IsSuccess)
                 {
@@ -399,14 +399,14 @@ namespace GalveTro.Core.ViewModels
             }
             catch (Exception ex)
             {
-                string str = ex.Message.ToString();
+                string message = ex.Message.ToString();
                 // The inner exception's message is preferred when there is one, because it usually
                 // names the underlying network or parsing cause.
                 if (ex.InnerException != null)
                 {
-                    str = ex.InnerException.Message.ToString();
+                    message = ex.InnerException.Message.ToString();
                 }
-                await UserDialogs.Instance.AlertAsync(str, "Receive Item Error");
+                await UserDialogs.Instance.AlertAsync(message, "Receive Item Error");
             }
 
             IsBusy = false;
@@ -521,17 +521,17 @@ namespace GalveTro.Core.ViewModels
                         CustomerRecord customer = new CustomerRepository().Get(Preferences.Get("CustomerCode", string.Empty));
 
                         HttpClientService httpService = new HttpClientService();
-                        var Params = new Dictionary<string, string>
+                        var parameters = new Dictionary<string, string>
                             {
                                 { "transactionId", GoodsReceiving.Id.ToString() },
                                 { "user", customer.UserName }
                             };
-                        var Headers = new Dictionary<string, string>
+                        var headers = new Dictionary<string, string>
                         {
                         { "Authorization", "Bearer " + Registration.APIToken }
                         };
 
-                        Response<Result> response = await httpService.GetAsync<Result>(Params, Registration.APIUrl, "processgoodsreceiving", Headers);
+                        Response<Result> response = await httpService.GetAsync<Result>(parameters, Registration.APIUrl, "processgoodsreceiving", headers);
 
                         if (response.IsSuccess)
                         {
@@ -554,12 +554,12 @@ namespace GalveTro.Core.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        string str = ex.Message.ToString();
+                        string message = ex.Message.ToString();
                         if (ex.InnerException != null)
                         {
-                            str = ex.InnerException.Message.ToString();
+                            message = ex.InnerException.Message.ToString();
                         }
-                        await UserDialogs.Instance.AlertAsync(str, "Process Error");
+                        await UserDialogs.Instance.AlertAsync(message, "Process Error");
                     }
 
                     IsBusy = false;

@@ -534,18 +534,18 @@ namespace GalveTro.Core.ViewModels
         {
             try
             {
-                var customerStore = new CustomerRepository().Get(Preferences.Get("CustomerCode", string.Empty));
+                var customer = new CustomerRepository().Get(Preferences.Get("CustomerCode", string.Empty));
 
                 // For LockedBy the value is a command: "Release" (any case) clears the lock to an
                 // empty string, and any other value locks the record to the stored user name.
                 if (field.Equals("LockedBy", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    value = value.Equals("Release", StringComparison.InvariantCultureIgnoreCase) ? string.Empty : customerStore.UserName;
+                    value = value.Equals("Release", StringComparison.InvariantCultureIgnoreCase) ? string.Empty : customer.UserName;
                 }
 
                 var httpClientService = new HttpClientService();
                 // The caller's userEmail goes out unchanged, null included.
-                var parameters = new Dictionary<string, string> { { "id", id }, { "user", customerStore.UserName }, { "table", table }, { "field", field }, { "value", value }, { "userEmail", userEmail } };
+                var parameters = new Dictionary<string, string> { { "id", id }, { "user", customer.UserName }, { "table", table }, { "field", field }, { "value", value }, { "userEmail", userEmail } };
                 var authorizationHeaders = new Dictionary<string, string> { { "Authorization", $"Bearer {Registration.APIToken}" } };
                 var response = await httpClientService.GetAsync<Result>(parameters, Registration.APIUrl, "update", authorizationHeaders);
 
