@@ -48,7 +48,7 @@ namespace GalveTro.UI.Views
 
 			var editButton = new ImageButton
 			{
-				Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "GalveTro.UI.Assets.editb.png" }).ProvideValue (null),
+				Source = (ImageSource)new ImageResourceExtension { Source = "GalveTro.UI.Assets.editb.png" }.ProvideValue (null),
 				HeightRequest = 20,
 				WidthRequest = 20,
 				VerticalOptions = LayoutOptions.Start,
@@ -56,12 +56,11 @@ namespace GalveTro.UI.Views
 			};
 			// The edit icon shows only while IsProcessed is false and the check icon only while it
 			// is true, so exactly one of the two is visible per item.
-			var notBooleanConverter = (IValueConverter)((IMarkupExtension)new NotBooleanConverter ()).ProvideValue (null);
-			editButton.SetBinding (VisualElement.IsVisibleProperty, new Binding ("IsProcessed", converter: notBooleanConverter));
+			editButton.SetBinding (VisualElement.IsVisibleProperty, new Binding ("IsProcessed", converter: new NotBooleanConverter ()));
 
 			var processedButton = new ImageButton
 			{
-				Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "GalveTro.UI.Assets.check.png" }).ProvideValue (null),
+				Source = (ImageSource)new ImageResourceExtension { Source = "GalveTro.UI.Assets.check.png" }.ProvideValue (null),
 				HeightRequest = 20,
 				WidthRequest = 20,
 				VerticalOptions = LayoutOptions.Start,

@@ -295,12 +295,12 @@ namespace GalveTro.UI.Views
 
         private static ImageSource ResourceImage(string source)
         {
-            return (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = source }).ProvideValue(null);
+            return (ImageSource)new ImageResourceExtension { Source = source }.ProvideValue(null);
         }
 
         private static IValueConverter NotBoolean()
         {
-            return (IValueConverter)((IMarkupExtension)new NotBooleanConverter()).ProvideValue(null);
+            return new NotBooleanConverter();
         }
 
         private static Style StaticStyle(string key)

@@ -158,7 +158,7 @@ namespace GalveTro.UI.Views
         {
             return new ImageButton
             {
-                Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = resource }).ProvideValue(null),
+                Source = (ImageSource)new ImageResourceExtension { Source = resource }.ProvideValue(null),
                 HeightRequest = 20,
                 WidthRequest = 20,
                 VerticalOptions = LayoutOptions.Start,

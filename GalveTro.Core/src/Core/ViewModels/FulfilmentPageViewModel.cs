@@ -224,13 +224,13 @@ namespace GalveTro.Core.ViewModels
             }
             catch(Exception ex)
             {
-                string err = ex.Message.ToString();
+                string err = ex.Message;
 
                 // The inner exception, when present, usually holds the real cause of an HTTP
                 // failure, so it is shown instead.
                 if(ex.InnerException != null)
                 {
-                    err = ex.InnerException.Message.ToString();
+                    err = ex.InnerException.Message;
                 }
 
                 await UserDialogs.Instance.AlertAsync(err, "Fulfilment Error");

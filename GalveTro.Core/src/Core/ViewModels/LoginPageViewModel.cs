@@ -210,11 +210,11 @@ namespace GalveTro.Core.ViewModels
                     {
                         if (ex.InnerException == null)
                         {
-                            await UserDialogs.Instance.AlertAsync(ex.Message.ToString(), "Refresh Error");
+                            await UserDialogs.Instance.AlertAsync(ex.Message, "Refresh Error");
                         }
                         else
                         {
-                            await UserDialogs.Instance.AlertAsync(ex.InnerException.Message.ToString(), "Refresh Error");
+                            await UserDialogs.Instance.AlertAsync(ex.InnerException.Message, "Refresh Error");
                         }
                     }
 
@@ -291,11 +291,11 @@ namespace GalveTro.Core.ViewModels
                     {
                         if (ex.InnerException == null)
                         {
-                            await UserDialogs.Instance.AlertAsync(ex.Message.ToString(), "Unregister Error");
+                            await UserDialogs.Instance.AlertAsync(ex.Message, "Unregister Error");
                         }
                         else
                         {
-                            await UserDialogs.Instance.AlertAsync(ex.InnerException.Message.ToString(), "Unregister Error");
+                            await UserDialogs.Instance.AlertAsync(ex.InnerException.Message, "Unregister Error");
                         }
                     }
                     
@@ -391,11 +391,11 @@ namespace GalveTro.Core.ViewModels
                     {
                         if(ex.InnerException == null)
                         {
-                            await UserDialogs.Instance.AlertAsync(ex.Message.ToString(), "Login Error");
+                            await UserDialogs.Instance.AlertAsync(ex.Message, "Login Error");
                         }
                         else
                         {
-                            await UserDialogs.Instance.AlertAsync(ex.InnerException.Message.ToString(), "Login Error");
+                            await UserDialogs.Instance.AlertAsync(ex.InnerException.Message, "Login Error");
                         }
                     }
                     

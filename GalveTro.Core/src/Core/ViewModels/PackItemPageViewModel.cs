@@ -30,8 +30,7 @@ namespace GalveTro.Core.ViewModels
         {
             if(parameters["invoice"] != null)
             {
-                Invoice invoice = parameters["invoice"] as Invoice;
-                Invoice = invoice;
+                Invoice = parameters["invoice"] as Invoice;
             }
 
             // Loading is queued on the main thread so navigation is not held up; it uses whatever
@@ -205,9 +204,9 @@ namespace GalveTro.Core.ViewModels
             {
                 // The inner exception's message is preferred when present, since it usually names
                 // the underlying network or parsing failure.
-                string message = ex.Message.ToString();
+                string message = ex.Message;
                 if (ex.InnerException != null)
-                    message = ex.InnerException.Message.ToString();
+                    message = ex.InnerException.Message;
 
                 await UserDialogs.Instance.AlertAsync(message, "Pack Item Error");
             }
@@ -280,9 +279,9 @@ namespace GalveTro.Core.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        string message = ex.Message.ToString();
+                        string message = ex.Message;
                         if (ex.InnerException != null)
-                            message = ex.InnerException.Message.ToString();
+                            message = ex.InnerException.Message;
 
                         await UserDialogs.Instance.AlertAsync(message, "Process Error");
                     }

@@ -30,8 +30,7 @@ namespace GalveTro.Core.ViewModels
             // the default empty Fulfilment in place.
             if (parameters["fulfilment"] != null)
             {
-                var fulfilment = parameters["fulfilment"] as Fulfilment;
-                Fulfilment = fulfilment;
+                Fulfilment = parameters["fulfilment"] as Fulfilment;
             }
 
             if (parameters.TryGetValue("selectedStaff", out Staff staff))
@@ -176,13 +175,13 @@ namespace GalveTro.Core.ViewModels
             }
             catch (System.Exception ex)
             {
-                string message = ex.Message.ToString();
+                string message = ex.Message;
 
                 if (ex.InnerException != null)
                 {
                     // The inner exception's message is preferred, since it usually names the real
                     // cause, for example a network failure.
-                    message = ex.InnerException.Message.ToString();
+                    message = ex.InnerException.Message;
                 }
 
                 await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(message, "Pack Error");

@@ -31,8 +31,7 @@ namespace GalveTro.Core.ViewModels
 
             if (parameters["pickingslip"] != null)
             {
-                var pickingSlip = parameters["pickingslip"] as PickingSlip;
-                PickingSlip = pickingSlip;
+                PickingSlip = parameters["pickingslip"] as PickingSlip;
             }
 
             if (parameters.TryGetValue("selectedStaff", out Staff staff))
@@ -317,11 +316,11 @@ namespace GalveTro.Core.ViewModels
             }
             catch (System.Exception ex)
             {
-                string message = ex.Message.ToString();
+                string message = ex.Message;
 
                 if (ex.InnerException != null)
                 {
-                    message = ex.InnerException.Message.ToString();
+                    message = ex.InnerException.Message;
                 }
 
                 await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(message, "Pick Item Error");
@@ -428,11 +427,11 @@ namespace GalveTro.Core.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        string message = ex.Message.ToString();
+                        string message = ex.Message;
 
                         if (ex.InnerException != null)
                         {
-                            message = ex.InnerException.Message.ToString();
+                            message = ex.InnerException.Message;
                         }
 
                         await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(message, "Process Error");

@@ -55,8 +55,7 @@ namespace GalveTro.Core.ViewModels
             // default Fulfilment supplies the QuoteId used for loading.
             if (parameters["fulfilment"] != null)
             {
-                var fulfilment = parameters["fulfilment"] as Fulfilment;
-                Fulfilment = fulfilment;
+                Fulfilment = parameters["fulfilment"] as Fulfilment;
             }
 
             if (parameters.TryGetValue<Staff>("selectedStaff", out var staff))
@@ -115,13 +114,13 @@ namespace GalveTro.Core.ViewModels
             }
             catch (Exception ex)
             {
-                var message = ex.Message.ToString();
+                var message = ex.Message;
 
                 // The inner exception's message, when present, replaces the outer one in the
                 // alert.
                 if (ex.InnerException != null)
                 {
-                    message = ex.InnerException.Message.ToString();
+                    message = ex.InnerException.Message;
                 }
 
                 await UserDialogs.Instance.AlertAsync(message, "Pick Error");

@@ -47,8 +47,7 @@ namespace GalveTro.Core.ViewModels
         {
             if (parameters["goodsreceiving"] != null)
             {
-                var goodsReceiving = parameters["goodsreceiving"] as GoodsReceiving;
-                GoodsReceiving = goodsReceiving;
+                GoodsReceiving = parameters["goodsreceiving"] as GoodsReceiving;
             }
 
             if (parameters.TryGetValue("selectedStaff", out Staff staff))
@@ -399,12 +398,12 @@ namespace GalveTro.Core.ViewModels
             }
             catch (Exception ex)
             {
-                string message = ex.Message.ToString();
+                string message = ex.Message;
                 // The inner exception's message is preferred when there is one, because it usually
                 // names the underlying network or parsing cause.
                 if (ex.InnerException != null)
                 {
-                    message = ex.InnerException.Message.ToString();
+                    message = ex.InnerException.Message;
                 }
                 await UserDialogs.Instance.AlertAsync(message, "Receive Item Error");
             }
@@ -554,10 +553,10 @@ namespace GalveTro.Core.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        string message = ex.Message.ToString();
+                        string message = ex.Message;
                         if (ex.InnerException != null)
                         {
-                            message = ex.InnerException.Message.ToString();
+                            message = ex.InnerException.Message;
                         }
                         await UserDialogs.Instance.AlertAsync(message, "Process Error");
                     }

@@ -37,8 +37,7 @@ namespace GalveTro.Core.ViewModels
             // is still used for the load below.
             if (parameters["fulfilment"] != null)
             {
-                Fulfilment fulfilment = parameters["fulfilment"] as Fulfilment;
-                this.Fulfilment = fulfilment;
+                this.Fulfilment = parameters["fulfilment"] as Fulfilment;
             }
 
             if (parameters.TryGetValue("selectedStaff", out Staff staffMember))
@@ -163,11 +162,11 @@ namespace GalveTro.Core.ViewModels
             }
             catch (Exception ex)
             {
-                string error = ex.Message.ToString();
+                string error = ex.Message;
                 // The inner exception's message is shown when there is one, in preference to the
                 // wrapper's.
                 if (ex.InnerException != null)
-                    error = ex.InnerException.Message.ToString();
+                    error = ex.InnerException.Message;
                 await UserDialogs.Instance.AlertAsync(error, "Receive Error");
             }
             IsBusy = false;

@@ -109,9 +109,9 @@ namespace GalveTro.Core.ViewModels
                 // The inner exception's message is preferred when present, as it usually holds the
                 // underlying network or server cause.
                 if (ex.InnerException == null)
-                    await UserDialogs.Instance.AlertAsync(ex.Message.ToString(), "Registration Error");
+                    await UserDialogs.Instance.AlertAsync(ex.Message, "Registration Error");
                 else
-                    await UserDialogs.Instance.AlertAsync(ex.InnerException.Message.ToString(), "Registration Error");
+                    await UserDialogs.Instance.AlertAsync(ex.InnerException.Message, "Registration Error");
             }
             IsBusy = false;
         });

@@ -455,9 +455,9 @@ namespace GalveTro.Core.ViewModels
             {
                 // The inner exception message, when present, replaces the outer one because it is
                 // usually the specific cause.
-                var message = ex.Message.ToString();
+                var message = ex.Message;
                 if (ex.InnerException != null)
-                    message = ex.InnerException.Message.ToString();
+                    message = ex.InnerException.Message;
                 await UserDialogs.Instance.AlertAsync(message, "Staff Error");
             }
 
@@ -521,9 +521,9 @@ namespace GalveTro.Core.ViewModels
             }
             catch (Exception ex)
             {
-                var message = ex.Message.ToString();
+                var message = ex.Message;
                 if (ex.InnerException != null)
-                    message = ex.InnerException.Message.ToString();
+                    message = ex.InnerException.Message;
                 await UserDialogs.Instance.AlertAsync(message, "Totes Error");
             }
 
@@ -565,9 +565,9 @@ namespace GalveTro.Core.ViewModels
             }
             catch (Exception ex)
             {
-                var message = ex.Message.ToString();
+                var message = ex.Message;
                 if (ex.InnerException != null)
-                    message = ex.InnerException.Message.ToString();
+                    message = ex.InnerException.Message;
                 await UserDialogs.Instance.AlertAsync(message, "Update Error");
             }
         }
