@@ -22,7 +22,7 @@ namespace GalveTro.UI.Views
 			{
 				((ViewModelBase)BindingContext).OnScanComplete += (s, p) =>
 				{
-					((ReceiveItemPageViewModel)((ViewModelBase)((BindableObject)((NavigationPage)Application.Current.MainPage).CurrentPage).BindingContext)).ScanComplete(s, p);
+					((ReceiveItemPageViewModel)((NavigationPage)Application.Current.MainPage).CurrentPage.BindingContext).ScanComplete(s, p);
 				};
 			}
 		}

@@ -199,7 +199,7 @@ namespace GalveTro.Core.ViewModels
             };
 
 
-            await NavigationService.NavigateAsync($"PickItemPage", navigationParams);
+            await NavigationService.NavigateAsync("PickItemPage", navigationParams);
 
         });
 

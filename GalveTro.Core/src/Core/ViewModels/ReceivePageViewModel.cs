@@ -143,7 +143,7 @@ namespace GalveTro.Core.ViewModels
                     { "Authorization", $"Bearer {Registration.APIToken}" }
                 };
 
-                var result = await httpService.GetAsync<Receive>(param, Registration.APIUrl, $"getgoodsreceivings", headers);
+                var result = await httpService.GetAsync<Receive>(param, Registration.APIUrl, "getgoodsreceivings", headers);
                 if (result.IsSuccess)
                 {
                     // A successful HTTP call can still carry a server error in Data.Error; the
