@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using Prism.Navigation;
 using GalveTro.Core.ViewModels;
 using GalveTro.UI.Renderers;

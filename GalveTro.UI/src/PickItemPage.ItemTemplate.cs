@@ -4,7 +4,6 @@ using GalveTro.UI.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using VisualElement = Xamarin.Forms.VisualElement;
-using Xamarin.Forms.Xaml;
 
 namespace GalveTro.UI.Views
 {
